@@ -1,0 +1,60 @@
+using Microsoft.Data.SqlClient;
+using System.Data.Common;
+
+namespace Vellalor.SecureCitationExport.Data.Database.SceManagement
+{
+    /// <summary>
+    /// Agency settings on the source side, laid out the same as EntityPartnerSettings: text in
+    /// Values and NamedSecrets, with Version naming the layout.
+    /// </summary>
+    public class EntitySourceSettings : 
+        DatabaseObject<EntitySourceSettings>,
+        IEntitySetting
+    {
+        [DatabaseColumn("1.1")]
+        [DatabaseIdentityColumn]
+        public int EntitySourceSettingsId {  get; set; }
+
+        /// <summary>
+        /// The settings version number.
+        /// </summary>
+        [DatabaseColumn("1.1")]
+        public string Version { get; set; } = string.Empty;
+
+        [DatabaseColumn("1.1")]
+        public string Values { get; set; } = string.Empty;
+
+        [DatabaseColumn("1.1")]
+        public string NamedSecrets { get; set; } = string.Empty;
+
+        [DatabaseColumn("1.1")]
+        public DateTime ModifiedDate { get; set; }
+
+        [DatabaseColumn("1.1")]
+        public bool Active { get; set; }
+
+        protected override void InitializeFromReader(SqlDataReader reader, Version schemaVersion)
+        {
+            // This table only exists from schema 1.1, so any older version is refused.
+            if (schemaVersion < new Version("1.1"))
+            {
+                throw new NotSupportedException(
+                    $"Schema version {schemaVersion} is not supported");
+            }
+
+            if (schemaVersion >= new Version("1.1"))
+            {
+                this.EntitySourceSettingsId = reader.GetInt32(reader.GetOrdinal("EntitySourceSettingsId"));
+                this.Version = reader.GetString(reader.GetOrdinal("Version"));
+                // Every column here is read with no null check, so a NULL value throws.
+                this.Values = reader.GetString(reader.GetOrdinal("Values"));
+                this.NamedSecrets = reader.GetString(reader.GetOrdinal("NamedSecrets"));
+                // The stored time is marked as UTC and is not converted.
+                this.ModifiedDate = DateTime.SpecifyKind(
+                    reader.GetDateTime(reader.GetOrdinal("ModifiedDate")),
+                    DateTimeKind.Utc);
+                this.Active = reader.GetBoolean(reader.GetOrdinal("Active"));
+            }
+        }
+    }
+}
