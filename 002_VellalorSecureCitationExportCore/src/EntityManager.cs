@@ -3,7 +3,7 @@ using Microsoft.Extensions.Logging;
 using Vellalor.SecureCitationExport.Data.Database;
 using Vellalor.SecureCitationExport.Data.Database.SceManagement;
 using Vellalor.SecureCitationExport.Data.Json;
-using Vellalor.SecureCitationExport.Utilities;
+using Vellalor.Utilities;
 using System.Data.Common;
 using System.Text.Json;
 using System.Text.Json.Serialization;

@@ -1,7 +1,7 @@
 using Microsoft.Extensions.Logging;
 using Vellalor.SecureCitationExport.Data.Database;
 using Vellalor.SecureCitationExport.Data.Database.SceManagement;
-using Vellalor.SecureCitationExport.Utilities;
+using Vellalor.Utilities;
 using System;
 using System.Text.Json;
 using System.Text.Json.Serialization;

@@ -3,7 +3,7 @@ using Vellalor.SecureCitationExport.Data;
 using Vellalor.SecureCitationExport.Data.Database;
 using Vellalor.SecureCitationExport.Data.Database.SceCustomer;
 using Vellalor.SecureCitationExport.Data.Xml;
-using Vellalor.SecureCitationExport.Utilities;
+using Vellalor.Utilities;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -38,15 +38,15 @@ namespace Vellalor.SecureCitationExport.Core
         public async Task SubmitCitations()
         {
             // Only citations that already have a process status are sent as the source request. A
-            // citation with BCA status New or Resolved, or SCE status InProgress or Success,
+            // citation with BCA status Pending or AcceptedByMncis, or SCE status Pending or Accepted,
             // qualifies, and any one of these is enough.
             var citationCollection = _sceCustomerDatabase.GetActiveCitations().Where(c =>
                 c.ProcessStatus != default
                 && (
-                    c.ProcessStatus.BcaStatusType == BcaStatusType.New
-                    || c.ProcessStatus.BcaStatusType == BcaStatusType.Resolved
-                    || c.ProcessStatus.SceStatusType == StatusType.InProgress
-                    || c.ProcessStatus.SceStatusType == StatusType.Success
+                    c.ProcessStatus.BcaStatusType == BcaStatusType.Pending
+                    || c.ProcessStatus.BcaStatusType == BcaStatusType.AcceptedByMncis
+                    || c.ProcessStatus.SceStatusType == StatusType.Pending
+                    || c.ProcessStatus.SceStatusType == StatusType.Accepted
                 )
             ).ToList();
 
@@ -190,12 +190,12 @@ namespace Vellalor.SecureCitationExport.Core
             try
             {
                 // This is the reverse of the submit filter. It keeps citations with no status yet,
-                // and any citation not both BCA Resolved and SCE Success. The database read is
+                // and any citation not both BCA AcceptedByMncis and SCE Accepted. The database read is
                 // capped at MaxSyncIncidentCount before filtering, so fewer may remain.
                 citationCollection.AddRange(_sceCustomerDatabase.GetActiveCitations(_syncPartner.SyncSettings.MaxSyncIncidentCount).Where(c =>
                     c.ProcessStatus == default
-                    || c.ProcessStatus.BcaStatusType != BcaStatusType.Resolved
-                    || c.ProcessStatus.SceStatusType != StatusType.Success
+                    || c.ProcessStatus.BcaStatusType != BcaStatusType.AcceptedByMncis
+                    || c.ProcessStatus.SceStatusType != StatusType.Accepted
                 ));
             }
             catch (Exception)

@@ -1,5 +1,5 @@
 using Microsoft.Data.SqlClient;
-using Vellalor.SecureCitationExport.Utilities;
+using Vellalor.Utilities;
 using System.Reflection;
 
 namespace Vellalor.SecureCitationExport.Data.Database;

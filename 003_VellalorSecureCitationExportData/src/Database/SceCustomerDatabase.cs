@@ -1,6 +1,6 @@
 using Microsoft.Data.SqlClient;
 using Microsoft.Extensions.Logging;
-using Vellalor.SecureCitationExport.Utilities;
+using Vellalor.Utilities;
 using System;
 using System.Collections.Generic;
 using System.Data;

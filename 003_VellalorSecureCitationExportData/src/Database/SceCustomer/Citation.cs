@@ -10,6 +10,14 @@ namespace Vellalor.SecureCitationExport.Data.Database.SceCustomer
     /// </summary>
     public class Citation : DatabaseObject<Citation>
     {
+        public const string TABLE_NAME = nameof(Citation);
+        public const string INCIDENT_ID_NAME = nameof(IncidentId);
+        public const string TICKET_ID_NAME = nameof(TicketId);
+        public const string CITATION_NUMBER_NAME = nameof(CitationNumber);
+        public const string BCA_CHARGING_ID_NAME = nameof(BcaChargingId);
+        public const string MODIFIED_DATE_COLUMN_NAME = nameof(ModifiedDate);
+        public const string ACTIVE_COLUMN_NAME = nameof(Active);
+
         /// <summary>
         /// Limit for LastErrorMessage; nothing in this class cuts the text down to it.
         /// </summary>

@@ -10,6 +10,8 @@ namespace Vellalor.SecureCitationExport.Data.Database.SceCustomer
     public class EChargingCitationStatus :
         DatabaseObject<EChargingCitationStatus>
     {
+        public const string TABLE_NAME = nameof(EChargingCitationStatus);
+
         /// <summary>
         /// One status line from a partner response for a single citation, linked to both the
         /// citation and the response.

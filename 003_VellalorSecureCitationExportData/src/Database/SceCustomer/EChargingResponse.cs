@@ -11,6 +11,8 @@ namespace Vellalor.SecureCitationExport.Data.Database.SceCustomer
     public class EChargingResponse :
         DatabaseObject<EChargingResponse>
     {
+        public const string TABLE_NAME = nameof(EChargingResponse);
+
 
         /// <summary>
         /// Parameterless constructor, presumably needed by the generic base or the serializer to

@@ -8,6 +8,8 @@ namespace Vellalor.SecureCitationExport.Data.Database.SceCustomer
     /// </summary>
     public class EChargingServiceMessage : DatabaseObject<EChargingServiceMessage>
     {
+        public const string TABLE_NAME = nameof(EChargingServiceMessage);
+
         [DatabaseColumn("1.0")]
         public string Code { get; set; }
 

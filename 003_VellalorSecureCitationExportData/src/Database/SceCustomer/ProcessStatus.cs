@@ -8,6 +8,8 @@ namespace Vellalor.SecureCitationExport.Data.Database.SceCustomer
     /// </summary>
     public class ProcessStatus : DatabaseObject<ProcessStatus>
     {
+        public const string TABLE_NAME = nameof(ProcessStatus);
+
         [DatabaseColumn("1.0")]
         public bool Active { get; set; }
 

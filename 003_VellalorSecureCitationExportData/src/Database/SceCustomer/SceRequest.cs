@@ -8,6 +8,12 @@ namespace Vellalor.SecureCitationExport.Data.Database.SceCustomer
     /// </summary>
     public class SceRequest : DatabaseObject<SceRequest>
     {
+        public const string TABLE_NAME = nameof(SceRequest);
+        public const string INCIDENT_ID_NAME = nameof(IncidentId);
+        public const string TICKET_ID_NAME = nameof(TicketId);
+        public const string REMOTE_CITATION_ID_NAME = nameof(RemoteCitationId);
+        public const string REQUEST_CREATED_DATETIME_NAME = nameof(RequestCreatedDateTime);
+
         [DatabaseColumn("1.0")]
         [DatabaseIdentityColumn]
         public int SceRequestId { get; set; }

@@ -8,6 +8,11 @@ namespace Vellalor.SecureCitationExport.Data.Database.SceCustomer
     /// </summary>
     public class SceResponse : DatabaseObject<SceResponse>
     {
+        public const string TABLE_NAME = nameof(SceResponse);
+        public const string MESSAGE_TRACKING_ID_NAME = nameof(MessageTrackingId);
+        public const string REMOTE_CITATION_ID_NAME = nameof(RemoteCitationId);
+        public const string RESPONSE_DATE_NAME = nameof(ResponseDate);
+
         [DatabaseColumn("1.2")]
         [DatabaseIdentityColumn]
         public int SceResponseId { get; set; }
