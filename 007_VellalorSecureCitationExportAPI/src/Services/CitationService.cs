@@ -34,10 +34,10 @@ public class CitationService : ICitationService
 		// We want to exclude the already submitted citations from the export when we retrieve the citations to export from DigiTicket, because we might still have citations that have not been retrieved with GetStatusBatch.
 		var allActiveCitations = sceCustomerDatabase.GetActiveCitations(null);
 
-		// OkToSend and AcceptedByMncis citations are excluded so digiTICKET does not hand back
+		// Pending and AcceptedByMncis citations are excluded so digiTICKET does not hand back
 		// ones already sent.
 		var submittedCitationsForExclusion = allActiveCitations.Where(c => c.ProcessStatus is not null &&
-			((c.ProcessStatus.BcaStatusType == BcaStatusType.OkToSend || c.ProcessStatus.BcaStatusType == BcaStatusType.AcceptedByMncis))).ToList();
+			((c.ProcessStatus.BcaStatusType == BcaStatusType.Pending || c.ProcessStatus.BcaStatusType == BcaStatusType.AcceptedByMncis))).ToList();
 
 		var digiTicketSynchronizer = new DigiTicketSynchronizer(digiTicketService, sceCustomerDatabase, digiTicketExport);
 
@@ -88,7 +88,7 @@ public class CitationService : ICitationService
 
 		// Map the incident ids back to our database, since the Incident Id is what
 		// we are using to track Unique Incidents in the api.
-		var citationsInDigiTicket = new List<Citation>();
+		IList<Citation> citationsInDigiTicket = new List<Citation>();
 
 		// Every incident id from this export is collected so existing local citations for them can
 		// be looked up in one query.

@@ -22,7 +22,7 @@ public class SecretService : ISecretService
         string secretName,
         string value,
         string contentType,
-        string[] rollbackSecretNames)
+        params string[] rollbackSecretNames)
     {
         string createdSecretName;
 

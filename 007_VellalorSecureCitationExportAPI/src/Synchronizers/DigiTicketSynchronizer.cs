@@ -243,9 +243,9 @@ internal class DigiTicketSynchronizer
 			}
 
 			// Any other alerts, basically any alerts that require BCA intervention, mark them as inactive
-			if (sceCitation.ProcessStatus.BcaStatusType != BcaStatusType.OkToSend)
+			if (sceCitation.ProcessStatus.BcaStatusType != BcaStatusType.Pending)
 			{
-				// Any status other than OkToSend needs outside action, so tracking stops without
+				// Any status other than Pending needs outside action, so tracking stops without
 				// telling the exporter.
 				_Logger.LogInformation(
 					"Citation {citationNumber} with {bcaChargingId} has been marked as {status}. The citation status will no longer be tracked.",

@@ -7,6 +7,6 @@ namespace Vellalor.SecureCitationExportAPI.Services.Interfaces
         /// <summary>
         /// Returns a string; rollbackSecretNames lists other secrets tied to this creation.
         /// </summary>
-        Task<string> CreateSecretWithRollbackAsync(SecretProvider secretProvider, string secretName, string value, string contentType, string[] rollbackSecretNames);
+        Task<string> CreateSecretWithRollbackAsync(SecretProvider secretProvider, string secretName, string value, string contentType, params string[] rollbackSecretNames);
     }
 }

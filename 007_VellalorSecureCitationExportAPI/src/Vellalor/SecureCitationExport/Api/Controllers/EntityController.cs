@@ -9,8 +9,6 @@ using Vellalor.SecureCitationExportAPI.Models;
 using Vellalor.SecureCitationExportAPI.Models.Database;
 using Vellalor.SecureCitationExportAPI.Models.Database.SceManagement;
 using Vellalor.SecureCitationExportAPI.Models.Json;
-using Vellalor.SecureCitationExportAPI.Options;
-using Vellalor.SecureCitationExportAPI.Options.Interfaces;
 using Vellalor.SecureCitationExportAPI.Services.Interfaces;
 using Vellalor.Utilities;
 

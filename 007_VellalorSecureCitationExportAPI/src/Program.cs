@@ -1,0 +1,15 @@
+using Vellalor.SecureCitationExportAPI.Services;
+using Vellalor.SecureCitationExportAPI.Services.Interfaces;
+
+var builder = WebApplication.CreateBuilder(args);
+
+builder.Services.AddControllers();
+builder.Services.AddScoped<ICitationService, CitationService>();
+builder.Services.AddScoped<ISecretService, SecretService>();
+
+var app = builder.Build();
+app.MapControllers();
+app.Run();
+
+/// <summary>Named so that tests can host the API through this start.</summary>
+public partial class Program { }
