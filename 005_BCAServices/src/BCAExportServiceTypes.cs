@@ -305,7 +305,7 @@ namespace BCAServices {
      MessageContract(IsWrapped=false)]
     public class SubmitCitationResponse {
         
-        [MessageBodyMember(Namespace="http://bca.xml.state.mn.us/SubmitCitationResponse/1.0", Order=0)]
+        [MessageBodyMember(Name="SubmitCitationResponse", Namespace="http://bca.xml.state.mn.us/SubmitCitationResponse/1.0", Order=0)]
         public SubmitCitationResponseType SubmitCitationResponseType;
     }
     
@@ -326,7 +326,7 @@ namespace BCAServices {
      MessageContract(IsWrapped=false)]
     public class GetCitationStatusResponse {
         
-        [MessageBodyMember(Namespace="http://bca.xml.state.mn.us/GetCitationStatusResponse/1.0", Order=0)]
+        [MessageBodyMember(Name="GetCitationStatusResponse", Namespace="http://bca.xml.state.mn.us/GetCitationStatusResponse/1.0", Order=0)]
         public GetCitationStatusResponseType GetCitationStatusResponseType;
     }
     

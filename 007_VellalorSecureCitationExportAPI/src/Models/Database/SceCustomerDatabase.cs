@@ -229,7 +229,7 @@ namespace Vellalor.SecureCitationExportAPI.Models.Database
             // The identity column is left out of the insert; the database assigns it, and
             // ExecuteScalar reads back the new id.
             properties.Remove("EChargingCitationStatusId");
-            string sql = GetInsertStringFromPropertyNames(properties, "EChargingCitationStatus");
+            string sql = GetInsertStringFromPropertyNames(properties, "EChargingCitationStatus", true);
 
             foreach (var item in eChargingCitationStatus)
             {
@@ -272,7 +272,7 @@ namespace Vellalor.SecureCitationExportAPI.Models.Database
             // The key is dropped so the database generates it; the returned id is then copied into
             // the child rows.
             properties.Remove("EChargingResponseId");
-            string sql = GetInsertStringFromPropertyNames(properties, "EChargingResponse");
+            string sql = GetInsertStringFromPropertyNames(properties, "EChargingResponse", true);
 
             using (var command = new SqlCommand(sql, connection, transaction))
             {
@@ -322,7 +322,7 @@ namespace Vellalor.SecureCitationExportAPI.Models.Database
             List<string> properties = EChargingServiceMessage.GetDatabaseColumns(SchemaVersion);
             // The identity column is left for the database to assign.
             properties.Remove("EChargingServiceMessageId");
-            string sql = GetInsertStringFromPropertyNames(properties, "EChargingServiceMessage");
+            string sql = GetInsertStringFromPropertyNames(properties, "EChargingServiceMessage", true);
 
             foreach (var item in eChargingServiceMessages)
             {
@@ -471,7 +471,7 @@ namespace Vellalor.SecureCitationExportAPI.Models.Database
             var properties = SceRequest.GetDatabaseColumns(SchemaVersion);
             // The key column is left for the database to assign.
             properties.Remove("SceRequestId");
-            string sql = GetInsertStringFromPropertyNames(properties, "SceRequest");
+            string sql = GetInsertStringFromPropertyNames(properties, "SceRequest", true);
 
             using (var command = new SqlCommand(sql, connection, transaction))
             {
