@@ -53,7 +53,7 @@ GO
 CREATE TABLE [Entity] (
     [EntityId] INT IDENTITY(1,1) PRIMARY KEY,
     [Name] NVARCHAR(100) NOT NULL UNIQUE,
-    [DigiTicketServiceAccountId] INT NULL REFERENCES [DigiTicketServiceAccount] ([DigiTicketServiceAccountId]),
+    [DigiTicketServiceAccountId] INT NULL,
     [SubmittingAgencyName] NVARCHAR(256) NULL,
     [Ori] NVARCHAR(20) NULL,
     [SubmittingSystemId] NVARCHAR(256) NULL,

@@ -27,6 +27,7 @@ public static class StandInHost
         if (options.ContainsKey("sql-port"))
         {
             var sqlServer = new SqlServerStandIn(Option("data-dir"));
+            builder.Services.AddSingleton(sqlServer);
             foreach (var (name, script) in Options("database").Select(d => Pair(d, '=')))
             {
                 sqlServer.CreateDatabase(name, script);
