@@ -125,6 +125,12 @@ public class SecretProvider : INamedSecretProvider
                 _Logger.LogWarning(ex, "Error retrieving test secret \"{secretName}\"", CONNECTION_TEST_SECRET_NAME);
             }
         }
+        catch (AggregateException ex)
+        {
+            // The SDK gives up after its retries with the failed attempts gathered here, as when
+            // nothing answers at the vault's address.
+            _Logger.LogWarning(ex, "Error retrieving test secret \"{secretName}\"", CONNECTION_TEST_SECRET_NAME);
+        }
 
         return result;
     }
