@@ -549,7 +549,7 @@ namespace Vellalor.SecureCitationExport.Data.Database
             dtsaColumns.Remove(nameof(DigiTicketServiceAccount.Active));
             var dtsaInsertQueryString = GetInsertStringFromPropertyNames(dtsaColumns, nameof(DigiTicketServiceAccount), true);
 
-            var entityColumns = DatabaseObject<Entity>.GetDatabaseColumns(SchemaVersion);
+            var entityColumns = DatabaseObject<Entity>.GetDatabaseColumns(Schema_V1_0);
             entityColumns.Remove(nameof(Entity.EntityId));
             entityColumns.Remove(nameof(Entity.LastCheckedDate));
             entityColumns.Remove(nameof(Entity.Active));
