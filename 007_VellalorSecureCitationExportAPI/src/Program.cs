@@ -10,6 +10,3 @@ builder.Services.AddScoped<ISecretService, SecretService>();
 var app = builder.Build();
 app.MapControllers();
 app.Run();
-
-/// <summary>Named so that tests can host the API through this start.</summary>
-public partial class Program { }

@@ -107,8 +107,8 @@ public sealed class StandIns : IDisposable
         return ConnectionString(database);
     }
 
-    /// <summary>The API as Program starts it, in this process, with the settings above.</summary>
-    public HttpClient Api() => new WebApplicationFactory<Program>().CreateClient();
+    /// <summary>The API as its Program starts it, in this process, with the settings above.</summary>
+    public HttpClient Api() => new WebApplicationFactory<Vellalor.SecureCitationExportAPI.Settings>().CreateClient();
 
     private static string Script(string name) => Path.Combine(Root, "003_VellalorSecureCitationExportData", "sql", name);
 
