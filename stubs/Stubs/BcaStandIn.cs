@@ -144,7 +144,7 @@ public sealed class BcaStandIn(IReadOnlyDictionary<string, string> submittingSys
         StatusCode = code,
         StatusDescriptionText = description,
         StatusDescriptionTextSpecified = true,
-        ServiceMessage = [new MessageType { MessageLevel = MessageTypeMessageLevel.ERROR, Code = ((int)code).ToString(), Text = text }],
+        ServiceMessage = [new MessageType { MessageLevel = MessageTypeMessageLevel.ERROR, Code = code.ToString()["Item".Length..], Text = text }],
     };
 
     private static T Deserialize<T>(XmlElement element)
@@ -154,37 +154,28 @@ public sealed class BcaStandIn(IReadOnlyDictionary<string, string> submittingSys
         return (T)serializer.Deserialize(reader)!;
     }
 
-    private static IResult Soap<T>(T body, string elementName, string elementNamespace)
-    {
-        var serializer = new XmlSerializer(typeof(T), new XmlRootAttribute(elementName) { Namespace = elementNamespace });
-        var builder = new StringBuilder();
-        using (var writer = XmlWriter.Create(builder, new XmlWriterSettings { OmitXmlDeclaration = true }))
-        {
-            writer.WriteStartElement("s", "Envelope", SOAP_NAMESPACE);
-            writer.WriteStartElement("s", "Body", SOAP_NAMESPACE);
-            serializer.Serialize(writer, body);
-            writer.WriteEndElement();
-            writer.WriteEndElement();
-        }
-        return Results.Content(builder.ToString(), "text/xml; charset=utf-8");
-    }
+    private static IResult Soap<T>(T body, string elementName, string elementNamespace) => Envelope(writer =>
+        new XmlSerializer(typeof(T), new XmlRootAttribute(elementName) { Namespace = elementNamespace }).Serialize(writer, body), 200);
 
-    private static IResult Fault(string message)
+    private static IResult Fault(string message) => Envelope(writer =>
+    {
+        writer.WriteStartElement("s", "Fault", SOAP_NAMESPACE);
+        writer.WriteElementString("faultcode", "s:Client");
+        writer.WriteElementString("faultstring", message);
+        writer.WriteEndElement();
+    }, 500);
+
+    private static IResult Envelope(Action<XmlWriter> writeBody, int statusCode)
     {
         var text = new StringBuilder();
         using (var writer = XmlWriter.Create(text, new XmlWriterSettings { OmitXmlDeclaration = true }))
         {
             writer.WriteStartElement("s", "Envelope", SOAP_NAMESPACE);
             writer.WriteStartElement("s", "Body", SOAP_NAMESPACE);
-            writer.WriteStartElement("s", "Fault", SOAP_NAMESPACE);
-            writer.WriteStartElement("faultcode");
-            writer.WriteString("s:Client");
-            writer.WriteEndElement();
-            writer.WriteElementString("faultstring", message);
-            writer.WriteEndElement();
+            writeBody(writer);
             writer.WriteEndElement();
             writer.WriteEndElement();
         }
-        return Results.Content(text.ToString(), "text/xml; charset=utf-8", statusCode: 500);
+        return Results.Content(text.ToString(), "text/xml; charset=utf-8", statusCode: statusCode);
     }
 }

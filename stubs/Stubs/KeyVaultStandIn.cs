@@ -24,7 +24,9 @@ public sealed class KeyVaultStandIn
 
     private readonly object _lock = new();
     private readonly Dictionary<string, List<SecretVersion>> _secrets = new(StringComparer.OrdinalIgnoreCase);
-    private readonly Dictionary<string, List<(string Version, RSA Key, long Created)>> _keys = new(StringComparer.OrdinalIgnoreCase);
+    private sealed record KeyVersion(string Version, RSA Key, long Created);
+
+    private readonly Dictionary<string, List<KeyVersion>> _keys = new(StringComparer.OrdinalIgnoreCase);
     private readonly HashSet<string> _tokens = [];
     private readonly string _identityHeader;
 
@@ -188,9 +190,9 @@ public sealed class KeyVaultStandIn
         });
     }
 
-    private (string Version, RSA Key, long Created) CreateKeyVersion(string name)
+    private KeyVersion CreateKeyVersion(string name)
     {
-        var key = (Guid.NewGuid().ToString("N"), RSA.Create(2048), DateTimeOffset.UtcNow.ToUnixTimeSeconds());
+        var key = new KeyVersion(Guid.NewGuid().ToString("N"), RSA.Create(2048), DateTimeOffset.UtcNow.ToUnixTimeSeconds());
         lock (_lock)
         {
             if (!_keys.TryGetValue(name, out var versions))
@@ -212,15 +214,13 @@ public sealed class KeyVaultStandIn
         }
     }
 
-    private (string Version, RSA Key, long Created)? FindKey(string name, string? version)
+    private KeyVersion? FindKey(string name, string? version)
     {
         lock (_lock)
         {
-            if (!_keys.TryGetValue(name, out var versions))
-            {
-                return null;
-            }
-            return string.IsNullOrEmpty(version) ? versions[^1] : versions.Cast<(string, RSA, long)?>().FirstOrDefault(v => v!.Value.Item1 == version);
+            return _keys.TryGetValue(name, out var versions)
+                ? string.IsNullOrEmpty(version) ? versions[^1] : versions.FirstOrDefault(v => v.Version == version)
+                : null;
         }
     }
 
@@ -244,7 +244,7 @@ public sealed class KeyVaultStandIn
         return bundle;
     }
 
-    private static object KeyBundle(HttpRequest request, string name, (string Version, RSA Key, long Created) key)
+    private static object KeyBundle(HttpRequest request, string name, KeyVersion key)
     {
         var parameters = key.Key.ExportParameters(false);
         return new
