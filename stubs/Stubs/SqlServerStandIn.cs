@@ -93,7 +93,7 @@ internal sealed class TdsSession(SqlServerStandIn server, TcpClient client) : ID
                     Login(payload, response);
                     break;
                 case SQL_BATCH:
-                    Execute(Encoding.Unicode.GetString(payload, SkipAllHeaders(payload), payload.Length - SkipAllHeaders(payload)), [], response, false);
+                    Execute(Encoding.Unicode.GetString(payload.AsSpan(SkipAllHeaders(payload))), [], response, false);
                     break;
                 case RPC:
                     Rpc(payload, response);
