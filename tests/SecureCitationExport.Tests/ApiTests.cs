@@ -123,7 +123,10 @@ public class ApiTests(StandIns standIns)
         using (var connection = new SqlConnection(standIns.ConnectionString("J6Management")))
         {
             connection.Open();
-            new SqlCommand("UPDATE [Entity] SET [DigiTicketServiceAccountId] = 0 WHERE [Name] = N'Albert'", connection).ExecuteNonQuery();
+            new SqlCommand("UPDATE [Entity] SET [DigiTicketServiceAccountId] = @Id WHERE [Name] = @Name", connection)
+            {
+                Parameters = { new SqlParameter("@Id", (object)0), new SqlParameter("@Name", "Albert") },
+            }.ExecuteNonQuery();
         }
 
         var changed = await _api.PutAsJsonAsync("/api/ServiceAccount", new CredentialsUpdate

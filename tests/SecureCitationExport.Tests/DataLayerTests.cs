@@ -70,12 +70,15 @@ public class DataLayerTests(StandIns standIns)
 
         Assert.Throws<SqlException>(() => database.ExecuteTransactionalNonQuery((connection, transaction) =>
         {
-            new SqlCommand("INSERT INTO [Metadata] ([Name], [Value]) VALUES (N'Rolled', N'back')", connection, transaction).ExecuteNonQuery();
-            new SqlCommand("INSERT INTO [NoSuchTable] ([Name]) VALUES (N'x')", connection, transaction).ExecuteNonQuery();
+            new SqlCommand("INSERT INTO [Metadata] ([Name], [Value]) VALUES (@Name, @Value)", connection, transaction)
+            {
+                Parameters = { new SqlParameter("@Name", "Rolled"), new SqlParameter("@Value", "back") },
+            }.ExecuteNonQuery();
+            new SqlCommand("INSERT INTO [NoSuchTable] ([Name]) VALUES (@Name)", connection, transaction) { Parameters = { new SqlParameter("@Name", "x") } }.ExecuteNonQuery();
         }));
 
         using var connection = new SqlConnection(standIns.ConnectionString("DataLayerRollback"));
         connection.Open();
-        Assert.Equal(0, new SqlCommand("SELECT COUNT(*) FROM [Metadata] WHERE [Name] = N'Rolled'", connection).ExecuteScalar());
+        Assert.Equal(0, new SqlCommand("SELECT COUNT(*) FROM [Metadata] WHERE [Name] = @Name", connection) { Parameters = { new SqlParameter("@Name", "Rolled") } }.ExecuteScalar());
     }
 }
