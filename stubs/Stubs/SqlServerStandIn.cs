@@ -336,17 +336,12 @@ internal sealed class TdsReader(byte[] data, int position)
         return span;
     }
 
+    /// <summary>Reads one value of the types SqlClient sends for this project's parameters: int, bit, datetime and nvarchar.</summary>
     public object? TypedValue()
     {
         var type = Byte();
         switch (type)
         {
-            case 0x30: return (long)Byte();
-            case 0x34: return (long)BinaryPrimitives.ReadInt16LittleEndian(Take(2));
-            case 0x38: return (long)BinaryPrimitives.ReadInt32LittleEndian(Take(4));
-            case 0x7F: return BinaryPrimitives.ReadInt64LittleEndian(Take(8));
-            case 0x32: return Byte() != 0;
-            case 0x3E: return BinaryPrimitives.ReadDoubleLittleEndian(Take(8));
             case 0x26: // INTN
                 Byte();
                 return Byte() switch
@@ -360,82 +355,25 @@ internal sealed class TdsReader(byte[] data, int position)
             case 0x68: // BITN
                 Byte();
                 return Byte() == 0 ? null : Byte() != 0;
-            case 0x6D: // FLTN
-                Byte();
-                return Byte() switch
-                {
-                    0 => null,
-                    4 => (double)BinaryPrimitives.ReadSingleLittleEndian(Take(4)),
-                    _ => BinaryPrimitives.ReadDoubleLittleEndian(Take(8)),
-                };
-            case 0x6A or 0x6C: // DECIMALN, NUMERICN
-            {
-                Byte();
-                Byte();
-                var scale = Byte();
-                int length = Byte();
-                if (length == 0)
-                {
-                    return null;
-                }
-                var positive = Byte() == 1;
-                var magnitude = new System.Numerics.BigInteger(Take(length - 1), isUnsigned: true);
-                var value = (double)magnitude / Math.Pow(10, scale);
-                return positive ? value : -value;
-            }
-            case 0x24: // GUID
-                Byte();
-                return Byte() == 0 ? null : new Guid(Take(16)).ToString();
             case 0x6F: // DATETIMN
                 Byte();
-                switch (Byte())
-                {
-                    case 0:
-                        return null;
-                    case 4:
-                        var days = BinaryPrimitives.ReadUInt16LittleEndian(Take(2));
-                        return new DateTime(1900, 1, 1).AddDays(days).AddMinutes(BinaryPrimitives.ReadUInt16LittleEndian(Take(2)));
-                    default:
-                        var date = new DateTime(1900, 1, 1).AddDays(BinaryPrimitives.ReadInt32LittleEndian(Take(4)));
-                        return date.AddTicks(BinaryPrimitives.ReadUInt32LittleEndian(Take(4)) * 100000L / 3);
-                }
-            case 0x28: // DATEN
-                return Byte() == 0 ? null : DateTime.MinValue.AddDays(ReadUInt24());
-            case 0x2A: // DATETIME2N
-            {
-                var scale = Byte();
-                int length = Byte();
-                if (length == 0)
+                if (Byte() == 0)
                 {
                     return null;
                 }
-                var timeBytes = length - 3;
-                var time = 0L;
-                for (var i = 0; i < timeBytes; i++)
-                {
-                    time |= (long)Byte() << (8 * i);
-                }
-                return DateTime.MinValue.AddDays(ReadUInt24()).AddTicks(time * (long)Math.Pow(10, 7 - scale));
-            }
-            case 0xE7 or 0xEF or 0xA7 or 0xAF: // NVARCHAR, NCHAR, VARCHAR, CHAR
+                var date = new DateTime(1900, 1, 1).AddDays(BinaryPrimitives.ReadInt32LittleEndian(Take(4)));
+                return date.AddTicks(BinaryPrimitives.ReadUInt32LittleEndian(Take(4)) * 100000L / 3);
+            case 0xE7: // NVARCHAR
             {
                 var maxLength = UShort();
                 Take(5);
                 var bytes = maxLength == 0xFFFF ? ReadPlp() : ReadUShortLengthBytes();
-                if (bytes == null)
-                {
-                    return null;
-                }
-                return type is 0xE7 or 0xEF ? Encoding.Unicode.GetString(bytes) : Encoding.Latin1.GetString(bytes);
+                return bytes == null ? null : Encoding.Unicode.GetString(bytes);
             }
-            case 0xA5 or 0xAD: // VARBINARY, BINARY
-                return UShort() == 0xFFFF ? ReadPlp() : ReadUShortLengthBytes();
             default:
                 throw new InvalidOperationException($"Unsupported parameter type 0x{type:X2}");
         }
     }
-
-    private int ReadUInt24() => Byte() | Byte() << 8 | Byte() << 16;
 
     private byte[]? ReadUShortLengthBytes()
     {
@@ -459,7 +397,7 @@ internal sealed class TdsReader(byte[] data, int position)
     }
 }
 
-internal enum ColumnType { Int, BigInt, Bit, Float, DateTime2, NVarChar }
+internal enum ColumnType { Int, Bit, DateTime2, NVarChar }
 
 internal sealed record StatementResult((string Name, ColumnType Type)[]? Columns, List<object?[]>? Rows, long Count);
 
@@ -527,9 +465,7 @@ internal sealed class TdsWriter
             switch (type)
             {
                 case ColumnType.Int: Bytes([0x26, 4]); break;
-                case ColumnType.BigInt: Bytes([0x26, 8]); break;
                 case ColumnType.Bit: Bytes([0x68, 1]); break;
-                case ColumnType.Float: Bytes([0x6D, 8]); break;
                 case ColumnType.DateTime2: Bytes([0x2A, 7]); break;
                 default: Bytes([0xE7, 0xFF, 0xFF, 0x09, 0x04, 0xD0, 0x00, 0x34]); break;
             }
@@ -565,16 +501,8 @@ internal sealed class TdsWriter
                 Byte(4);
                 Int(Convert.ToInt32(value, CultureInfo.InvariantCulture));
                 break;
-            case ColumnType.BigInt:
-                Byte(8);
-                Bytes(BitConverter.GetBytes(Convert.ToInt64(value, CultureInfo.InvariantCulture)));
-                break;
             case ColumnType.Bit:
                 Bytes([1, (byte)(Convert.ToInt64(value, CultureInfo.InvariantCulture) != 0 ? 1 : 0)]);
-                break;
-            case ColumnType.Float:
-                Byte(8);
-                Bytes(BitConverter.GetBytes(Convert.ToDouble(value, CultureInfo.InvariantCulture)));
                 break;
             case ColumnType.DateTime2:
                 var dateTime = DateTime.Parse(Convert.ToString(value, CultureInfo.InvariantCulture)!, CultureInfo.InvariantCulture);
@@ -728,11 +656,9 @@ internal static class TSql
     private static ColumnType Map(string declaredType)
     {
         var type = declaredType.ToUpperInvariant();
-        if (type.Contains("BIGINT")) return ColumnType.BigInt;
         if (type.StartsWith("BIT")) return ColumnType.Bit;
         if (type.Contains("INT")) return ColumnType.Int;
         if (type.Contains("DATE") || type.Contains("TIME")) return ColumnType.DateTime2;
-        if (type.Contains("REAL") || type.Contains("FLOA") || type.Contains("DOUB") || type.Contains("DEC") || type.Contains("NUM")) return ColumnType.Float;
         return ColumnType.NVarChar;
     }
 
