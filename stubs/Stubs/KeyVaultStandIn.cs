@@ -12,7 +12,12 @@ namespace Stubs;
 
 public sealed class KeyVaultStandIn
 {
-    private sealed class SecretVersion
+    private interface IVersion
+    {
+        string Version { get; }
+    }
+
+    private sealed class SecretVersion : IVersion
     {
         public required string Version { get; init; }
         public required string Value { get; init; }
@@ -24,7 +29,7 @@ public sealed class KeyVaultStandIn
 
     private readonly object _lock = new();
     private readonly Dictionary<string, List<SecretVersion>> _secrets = new(StringComparer.OrdinalIgnoreCase);
-    private sealed record KeyVersion(string Version, RSA Key, long Created);
+    private sealed record KeyVersion(string Version, RSA Key, long Created) : IVersion;
 
     private readonly Dictionary<string, List<KeyVersion>> _keys = new(StringComparer.OrdinalIgnoreCase);
     private readonly HashSet<string> _tokens = [];
@@ -92,20 +97,13 @@ public sealed class KeyVaultStandIn
                 ContentType = (string?)body["contentType"],
                 Enabled = (bool?)body["attributes"]?["enabled"] ?? true,
             };
-            lock (_lock)
-            {
-                if (!_secrets.TryGetValue(name, out var versions))
-                {
-                    _secrets[name] = versions = [];
-                }
-                versions.Add(secret);
-            }
+            AddVersion(_secrets, name, secret);
             return Results.Json(SecretBundle(request, name, secret, true));
         });
 
         vault.MapGet("/secrets/{name}/{version?}", (HttpRequest request, string name, string? version) =>
         {
-            var secret = FindSecret(name, version);
+            var secret = FindVersion(_secrets, name, version);
             if (secret is null)
             {
                 return Results.Json(Error("SecretNotFound", $"A secret with (name/id) {name} was not found in this key vault."), statusCode: 404);
@@ -120,7 +118,7 @@ public sealed class KeyVaultStandIn
         vault.MapMethods("/secrets/{name}/{version}", ["PATCH"], async (HttpRequest request, string name, string version) =>
         {
             var body = JsonNode.Parse(await new StreamReader(request.Body).ReadToEndAsync())!;
-            var secret = FindSecret(name, version);
+            var secret = FindVersion(_secrets, name, version);
             if (secret is null)
             {
                 return Results.Json(Error("SecretNotFound", $"A secret with (name/id) {name}/{version} was not found in this key vault."), statusCode: 404);
@@ -156,14 +154,14 @@ public sealed class KeyVaultStandIn
             Results.Json(KeyBundle(request, name, CreateKeyVersion(name))));
 
         vault.MapGet("/keys/{name}/{version?}", (HttpRequest request, string name, string? version) =>
-            FindKey(name, version) is { } key
+            FindVersion(_keys, name, version) is { } key
                 ? Results.Json(KeyBundle(request, name, key))
                 : Results.Json(Error("KeyNotFound", $"A key with (name/id) {name} was not found in this key vault."), statusCode: 404));
 
         vault.MapPost("/keys/{name}/{version}/{operation}", async (HttpRequest request, string name, string version, string operation) =>
         {
             var body = JsonNode.Parse(await new StreamReader(request.Body).ReadToEndAsync())!;
-            if (FindKey(name, version) is not { } key)
+            if (FindVersion(_keys, name, version) is not { } key)
             {
                 return Results.Json(Error("KeyNotFound", $"A key with (name/id) {name}/{version} was not found in this key vault."), statusCode: 404);
             }
@@ -193,32 +191,28 @@ public sealed class KeyVaultStandIn
     private KeyVersion CreateKeyVersion(string name)
     {
         var key = new KeyVersion(Guid.NewGuid().ToString("N"), RSA.Create(2048), DateTimeOffset.UtcNow.ToUnixTimeSeconds());
-        lock (_lock)
-        {
-            if (!_keys.TryGetValue(name, out var versions))
-            {
-                _keys[name] = versions = [];
-            }
-            versions.Add(key);
-        }
+        AddVersion(_keys, name, key);
         return key;
     }
 
-    private SecretVersion? FindSecret(string name, string? version)
+    private void AddVersion<T>(Dictionary<string, List<T>> store, string name, T version)
     {
         lock (_lock)
         {
-            return _secrets.TryGetValue(name, out var versions)
-                ? string.IsNullOrEmpty(version) ? versions[^1] : versions.FirstOrDefault(v => v.Version == version)
-                : null;
+            if (!store.TryGetValue(name, out var versions))
+            {
+                store[name] = versions = [];
+            }
+            versions.Add(version);
         }
     }
 
-    private KeyVersion? FindKey(string name, string? version)
+    /// <summary>The named version, or the newest one when no version is given.</summary>
+    private T? FindVersion<T>(Dictionary<string, List<T>> store, string name, string? version) where T : class, IVersion
     {
         lock (_lock)
         {
-            return _keys.TryGetValue(name, out var versions)
+            return store.TryGetValue(name, out var versions)
                 ? string.IsNullOrEmpty(version) ? versions[^1] : versions.FirstOrDefault(v => v.Version == version)
                 : null;
         }
