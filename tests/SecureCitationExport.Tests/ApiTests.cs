@@ -173,6 +173,20 @@ public class ApiTests(StandIns standIns)
         Assert.False(standIns.DigiTicket.IsExported("j1", 90003));
     }
 
+    [Fact]
+    public async Task J1_AnEntityWhoseSetupFails_IsStampedSoThatTheNextEntityGetsItsTurn()
+    {
+        var database = UseManagementDatabase("J1SetupManagement");
+        await AddActiveEntity(database, NewEntity("J1Unset"));
+        await AddActiveEntity(database, NewEntity("J1Next"));
+        Environment.SetEnvironmentVariable("J1UnsetCustomer", null);
+
+        await _api.PostAsync("/api/Citation", null);
+        await _api.PostAsync("/api/Citation", null);
+
+        Assert.All(["J1Unset", "J1Next"], name => Assert.NotEqual(default, database.GetEntityByName(name)!.LastCheckedDate));
+    }
+
     [Theory]
     [InlineData("rejected", 91001, "wrong-password", "Source: BCA. \r\nAuthenticationFailed")]
     [InlineData("fault", 92001, StandIns.SUBMITTING_SYSTEM_PASSWORD, "Source: BCA. \r\nThe BCA endpoint returned the following schema error: Client - OSB-382500")]

@@ -96,6 +96,20 @@ public class CitationController : ControllerBase
         }
         _logger.LogInformation("Found entity '{EntityName}'.", entity.Name);
 
+        // A setup step below that fails still stamps the entity, so that it does not stay the oldest
+        // and keep every other entity from being picked.
+        void UpdateLastCheckedDateAfterFailedSetup()
+        {
+            try
+            {
+                sceManagementDatabase.UpdateLastCheckedDate(entity);
+            }
+            catch (Exception ex)
+            {
+                this._logger.LogError(ex, "The LastCheckedDate for '{EntityName}' could not be updated. This will likely mean other entities will not be checked. Developer intervention required.", entity.Name);
+            }
+        }
+
         // The entity row stores only the name of an environment variable; the customer connection
         // string itself lives in app settings, not in the management database.
         var sceCustomerDatabaseConnectionString = Environment.GetEnvironmentVariable(entity.ConnectionStringSettingName);
@@ -103,6 +117,7 @@ public class CitationController : ControllerBase
         {
             _logger.LogCritical("Connection string to SCE Customer database for '{EntityName}' is null or empty. Cannot continue.", entity.Name);
             _logger.LogDebug("Please add '{ConnectionStringSettingName}' to the Web Config Settings with a valid connection string as its value.", entity.ConnectionStringSettingName);
+            UpdateLastCheckedDateAfterFailedSetup();
             return new BadRequestObjectResult("Connection string to SCE Customer database for '" + entity.Name + "' is null or empty. Cannot continue.");
         }
 
@@ -114,6 +129,7 @@ public class CitationController : ControllerBase
         catch (Exception ex)
         {
             _logger.LogCritical(ex, "Customer database version could not be determined for '{EntityName}'. Cannot continue.", entity.Name);
+            UpdateLastCheckedDateAfterFailedSetup();
             return new BadRequestObjectResult("Customer database version could not be determined for '" + entity.Name + "'. Cannot continue.");
         }
 
@@ -127,6 +143,7 @@ public class CitationController : ControllerBase
         catch (Exception ex)
         {
             this._logger.LogError(ex, "An exception occurred while creating the SecretProvider.");
+            UpdateLastCheckedDateAfterFailedSetup();
             return new BadRequestObjectResult("An exception occurred while creating the SecretProvider.");
         }
 
@@ -142,6 +159,7 @@ public class CitationController : ControllerBase
         catch (Exception ex)
         {
             this._logger.LogError(ex, "Unable to retrieve submitting system credentials from Azure KeyVault");
+            UpdateLastCheckedDateAfterFailedSetup();
             return new BadRequestObjectResult("Unable to retrieve submitting system credentials from Azure KeyVault");
         }
 
@@ -153,6 +171,7 @@ public class CitationController : ControllerBase
         catch (Exception ex)
         {
             _logger.LogCritical(ex, "BcaService could not be started due to the following error: {errorMessage}", ex.Message);
+            UpdateLastCheckedDateAfterFailedSetup();
             return new BadRequestObjectResult("BcaService could not be started due to the following error: " + ex.Message);
         }
 
@@ -162,6 +181,7 @@ public class CitationController : ControllerBase
         if (entity.DigiTicketServiceAccount is null)
         {
             _logger.LogWarning("No digiTICKET Service Account is associated with this entity. digiTICKET connection is not possible.");
+            UpdateLastCheckedDateAfterFailedSetup();
             return new BadRequestObjectResult("No digiTICKET Service Account is associated with this entity. digiTICKET connection is not possible.");
         }
         try
@@ -173,6 +193,7 @@ public class CitationController : ControllerBase
         catch (Exception ex)
         {
             this._logger.LogError(ex, "Unable to retrieve digiTICKET Service Account credentials from Azure KeyVault");
+            UpdateLastCheckedDateAfterFailedSetup();
             return new BadRequestObjectResult("Unable to retrieve digiTICKET Service Account credentials from Azure KeyVault");
         }
 
@@ -184,6 +205,7 @@ public class CitationController : ControllerBase
         catch (Exception ex)
         {
             _logger.LogCritical(ex, "DigiTicketService could not be started due to the following error: {errorMessage}", ex.Message);
+            UpdateLastCheckedDateAfterFailedSetup();
             return new BadRequestObjectResult("DigiTicketService could not be started due to the following error: " + ex.Message);
         }
 
