@@ -204,6 +204,23 @@ public class ApiTests(StandIns standIns)
     }
 
     [Fact]
+    public async Task J1_CitationsThatCannotBeStoredAfterTheirSubmission_FailTheRun()
+    {
+        var database = UseManagementDatabase("J1UnstoredManagement");
+        await AddActiveEntity(database, NewEntity("J1Unstored", "unstored"));
+        using (var connection = new SqlConnection(standIns.ConnectionString("J1UnstoredCustomer")))
+        {
+            connection.Open();
+            new SqlCommand("CREATE UNIQUE INDEX [OneCitationPerIncident] ON [Citation] ([IncidentId])", connection).ExecuteNonQuery();
+        }
+
+        var response = await _api.PostAsync("/api/Citation", null);
+
+        Assert.Equal(HttpStatusCode.BadRequest, response.StatusCode);
+        Assert.Equal("Cannot submit citations to BCA eCharging. Cannot continue.", await response.Content.ReadAsStringAsync());
+    }
+
+    [Fact]
     public async Task J1_ValidationMessagesLongerThan2000Characters_AreCutForDigiTicket()
     {
         var database = UseManagementDatabase("J1LongManagement");

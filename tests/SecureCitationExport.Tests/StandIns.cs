@@ -76,6 +76,7 @@ public sealed class StandIns : IDisposable
         new(6001, "rejected", [new(91001, "RJ-0001")], Citation("2026-12-03")),
         new(7001, "fault", [new(92001, "FT-0001")], null),
         new(8001, "long", [new(93001, "LG-0001")], Citation(new string('x', 2100))),
+        new(9001, "unstored", [new(94001, "US-0001"), new(94002, "US-0002")], Citation("2026-12-04")),
     ];
 
     public static string Citation(string incidentDate) =>

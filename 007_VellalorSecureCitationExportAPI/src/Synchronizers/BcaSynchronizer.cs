@@ -406,8 +406,8 @@ namespace Vellalor.SecureCitationExportAPI.Synchronizers
                     }
                 }
 
-                // A database failure here is logged without the exception and swallowed, so the
-                // loop moves on to the next incident.
+                // A database failure here is logged with the incident's charging id and rethrown,
+                // so the caller does not take the run for a success.
                 try
                 {
                     if (submittableCitations.Count > 0)
@@ -415,9 +415,10 @@ namespace Vellalor.SecureCitationExportAPI.Synchronizers
                         _SceCustomerDatabase.InsertOrUpdateCitations(submittableCitations);
                     }
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
-                    _Logger.LogError("Could not successfully insert or update citation.");
+                    _Logger.LogError(ex, "Could not successfully insert or update the citations of IncidentId {incidentId} with BcaChargingId {bcaChargingId}.", sceMetadataCitation.IncidentId, bcaChargingId);
+                    throw;
                 }
 
                 // Clears per-incident state so an outcome cannot carry over into the next
