@@ -163,7 +163,7 @@ namespace Vellalor.SecureCitationExportAPI.Synchronizers
                     {
                         processStatus = _SceCustomerDatabase.LookupProcessStatusByBcaStatus(statusAndError.CitationStatus);
                     }
-                    else if (statusAndError.CourtCaseNumberAndError is not null)
+                    else if (!string.IsNullOrEmpty(statusAndError.CourtCaseNumberAndError))
                     {
                         // The lookup runs on the combined court case and error text, not on the
                         // raw error message alone.

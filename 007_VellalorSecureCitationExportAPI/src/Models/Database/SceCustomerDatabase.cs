@@ -95,11 +95,10 @@ namespace Vellalor.SecureCitationExportAPI.Models.Database
             }
             else
             {
-                // With a limit, TOP picks the oldest-modified active rows and the outer query
-                // returns every row sharing those IncidentIds, active or not. For example, TOP(2)
-                // may pick two rows of the same incident, so the limit counts rows first and the
-                // result can span fewer incidents than requested.
-                sql = $"SELECT * FROM [Citation] WHERE [IncidentId] IN (SELECT TOP(@MaxQuantity) [IncidentId] FROM [Citation] WHERE [Active] = 1 ORDER BY [ModifiedDate] ASC)";
+                // With a limit, TOP picks the IncidentIds whose oldest active row was modified
+                // first, one per incident, and the outer query returns the active rows of those
+                // incidents.
+                sql = $"SELECT * FROM [Citation] WHERE [Active] = 1 AND [IncidentId] IN (SELECT TOP(@MaxQuantity) [IncidentId] FROM [Citation] WHERE [Active] = 1 GROUP BY [IncidentId] ORDER BY MIN([ModifiedDate]) ASC)";
             }
 
             using (SqlCommand sqlCommand = new SqlCommand(sql))

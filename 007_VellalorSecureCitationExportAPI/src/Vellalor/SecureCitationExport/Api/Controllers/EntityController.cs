@@ -43,7 +43,8 @@ namespace Vellalor.SecureCitationExport.Api.Controllers
             }
             if (string.IsNullOrWhiteSpace(newEntity.EntityName) || newEntity.EntityName.Contains(" "))
             {
-                throw new ArgumentException("EntityName must not be empty and must not contain spaces");
+                _logger.LogError("{EntityName} must not be empty and must not contain spaces", nameof(newEntity.EntityName));
+                return new BadRequestObjectResult("EntityName must not be empty and must not contain spaces");
             }
 
             Settings settings;

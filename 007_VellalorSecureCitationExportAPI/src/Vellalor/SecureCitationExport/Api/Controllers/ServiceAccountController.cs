@@ -50,19 +50,23 @@ namespace Vellalor.SecureCitationExport.Api.Controllers
             }
             if (string.IsNullOrWhiteSpace(credentialsUpdate.EntityName) || credentialsUpdate.EntityName.Contains(' '))
             {
-                throw new ArgumentException("EntityName must not be empty and must not contain spaces");
+                _logger.LogError("{EntityName} must not be empty and must not contain spaces", nameof(credentialsUpdate.EntityName));
+                return new BadRequestObjectResult("EntityName must not be empty and must not contain spaces");
             }
             if (string.IsNullOrWhiteSpace(credentialsUpdate.CurrentId) || credentialsUpdate.CurrentId.Contains(' '))
             {
-                throw new ArgumentException("CurrentId must not be empty and must not contain spaces");
+                _logger.LogError("{CurrentId} must not be empty and must not contain spaces", nameof(credentialsUpdate.CurrentId));
+                return new BadRequestObjectResult("CurrentId must not be empty and must not contain spaces");
             }
             if (string.IsNullOrWhiteSpace(credentialsUpdate.CurrentPassword))
             {
-                throw new ArgumentException("CurrentPassword must not be empty");
+                _logger.LogError("{CurrentPassword} must not be empty", nameof(credentialsUpdate.CurrentPassword));
+                return new BadRequestObjectResult("CurrentPassword must not be empty");
             }
             if (string.IsNullOrWhiteSpace(credentialsUpdate.NewPassword))
             {
-                throw new ArgumentException("NewPassword must not be empty");
+                _logger.LogError("{NewPassword} must not be empty", nameof(credentialsUpdate.NewPassword));
+                return new BadRequestObjectResult("NewPassword must not be empty");
             }
 
             Settings settings;
@@ -98,9 +102,9 @@ namespace Vellalor.SecureCitationExport.Api.Controllers
                  sceManagementDatabase = new SceManagementDatabase(settings.DbConnectionSceManagement);
 
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                _logger.LogCritical("Sce Management database version could not be determined. Cannot continue.");
+                _logger.LogCritical(ex, "Sce Management database version could not be determined. Cannot continue.");
                 return new BadRequestObjectResult("Could not establish connection to SCE Management Database");
             }
 
