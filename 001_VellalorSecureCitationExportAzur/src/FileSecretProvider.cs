@@ -20,8 +20,8 @@ namespace Vellalor.SecureCitationExport.AzureKeyVault
         private readonly Dictionary<string, string> _secrets;
 
         /// <summary>
-        /// A missing file or one that cannot be read or parsed never throws; the provider starts
-        /// empty, and the first save then overwrites the file.
+        /// A missing file never throws; the provider starts empty. A file that exists but cannot be
+        /// read or parsed throws, so that no save overwrites the secrets it holds.
         /// </summary>
         public FileSecretProvider(string filePath, ILoggerFactory? loggerFactory = null)
         {
@@ -45,8 +45,8 @@ namespace Vellalor.SecureCitationExport.AzureKeyVault
                 }
                 catch (Exception ex)
                 {
-                    _logger.LogError(ex, "Failed to load secrets from file. Starting with an empty secret store.");
-                    _secrets = new Dictionary<string, string>();
+                    _logger.LogError(ex, "Failed to load secrets from file.");
+                    throw;
                 }
             }
             else

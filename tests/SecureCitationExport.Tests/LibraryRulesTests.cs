@@ -98,5 +98,9 @@ public class LibraryRulesTests
         await provider.DeleteSecretAsync("Agency-Password");
         await Assert.ThrowsAsync<KeyNotFoundException>(() => new FileSecretProvider(file).GetSecretValueAsync("Agency-Password"));
         await Assert.ThrowsAsync<KeyNotFoundException>(() => provider.DeleteSecretAsync("Agency-Password"));
+
+        File.WriteAllText(file, """{"Agency-Password":"third",""");
+        await Assert.ThrowsAnyAsync<JsonException>(() => new FileSecretProvider(file).CreateSecretAsync("Agency-ApiKey", "key"));
+        Assert.Equal("""{"Agency-Password":"third",""", File.ReadAllText(file));
     }
 }
