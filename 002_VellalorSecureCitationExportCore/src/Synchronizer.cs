@@ -101,11 +101,12 @@ namespace Vellalor.SecureCitationExport.Core
                     }
                 }
             }
-            // The lookup uses ticket ids if any were found. Otherwise it falls back to incident
-            // ids, so citations that carry only incident ids are still matched.
+            // The lookup uses ticket ids if any were found, and incident ids as well, so that
+            // citations that carry only incident ids are still matched.
             if (citationTicketIds.Count > 0)
             {
-                existingCitations = _sceCustomerDatabase.GetCitationsByTicketIds(citationTicketIds);
+                existingCitations = _sceCustomerDatabase.GetCitationsByTicketIds(citationTicketIds)
+                    .Concat(_sceCustomerDatabase.GetCitationsByIncidentIds(citationIncidentIds)).ToList();
             }
             else
             {
@@ -145,16 +146,17 @@ namespace Vellalor.SecureCitationExport.Core
             //Insert statuses into SCE Database (one transaction)
             try
             {
-                // A failure to store successful statuses is logged and swallowed, so failed
-                // citations are still reported and the source sync still runs.
+                // A failure to store successful statuses is logged with their remote ids and
+                // rethrown, so the caller does not take the run for a success.
                 if (submitCitationCollectionResult.SuccessfulCitations.Any())
                 {
                     _sceCustomerDatabase.InsertOrUpdateCitations(submitCitationCollectionResult.SuccessfulCitations);
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                _logger.LogError("Could not successfully insert or update citation.");
+                _logger.LogError(ex, "Could not successfully insert or update citations with BcaChargingIds {bcaChargingIds}.", string.Join(", ", submitCitationCollectionResult.SuccessfulCitations.Select(c => c.BcaChargingId)));
+                throw;
             }
 
             //Handle citations that failed validation

@@ -37,10 +37,10 @@ public class LibraryJobTests
     private static EntitySettings Settings(string key, object value, string secretKey) =>
         new() { Version = "1.0", Values = new() { [key] = value }, NamedSecrets = new() { [secretKey] = $"{secretKey}-value" } };
 
-    private async Task<Entity> CreateDevelopmentEntity(EntityManager entities, string name, string database)
+    private async Task<Entity> CreateDevelopmentEntity(EntityManager entities, string name, string database, string? citationFile = null)
     {
         Assert.True(await entities.TryCreateNewEntityAsyncV1_1(name, database, "Development", "Development",
-            Settings("CitationFile", Path.Combine(AppContext.BaseDirectory, "citations.xml"), "ApiKey"), Settings("Court", "District 1", "CourtKey")));
+            Settings("CitationFile", citationFile ?? Path.Combine(AppContext.BaseDirectory, "citations.xml"), "ApiKey"), Settings("Court", "District 1", "CourtKey")));
         return entities.GetEntity(name);
     }
 
@@ -171,6 +171,39 @@ public class LibraryJobTests
         customer.UpdateProcessStatus(added);
         Assert.True(customer.ProcessStatusCollection.GetIsValid(out _));
         Assert.Equal(added.ProcessStatusId, customer.ProcessStatusCollection.LookupByPartnerStatus("Rejected by court", StatusCategory.Error).ProcessStatusId);
+    }
+
+    [Fact]
+    public async Task J11_AnIncidentWithoutTicketsInABatchWithTickets_IsSubmittedUnderTheRemoteIdItHas()
+    {
+        var citationFile = Path.Combine(Directory.CreateTempSubdirectory().FullName, "citations.xml");
+        File.WriteAllText(citationFile, File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "citations.xml"))
+            .Replace("<Tickets><Ticket><TicketId>33</TicketId><CitationNumber>EX-0033</CitationNumber></Ticket></Tickets>", "<Tickets />"));
+        var entities = Entities();
+        var entity = await CreateDevelopmentEntity(entities, "NoTickets", "NoTicketsCustomer", citationFile);
+        _standIns.CreateDatabase("NoTicketsCustomer", "SceCustomer.sql");
+        var customer = new SceCustomerDatabase(entities.GetEntityDatabaseConnectionString(entity));
+        customer.InsertOrUpdateCitations([new Citation { IncidentId = 3002, TicketId = 33, CitationNumber = "EX-0033", BcaChargingId = "7999",
+            ProcessStatus = customer.ProcessStatusCollection.LookupByBcaStatusType(BcaStatusType.Pending).Single(), ModifiedDate = DateTime.UtcNow, Active = true }]);
+
+        await new Synchronizer(entities.CreateSyncSourceFromEntity(entity, customer), entities.CreateSyncPartnerFromEntity(entity, customer), customer).SubmitCitations();
+
+        Assert.Equal("7999", Assert.Single(customer.GetPaginatedSceRequests(0, 10, 3002, null, null, null, null, out _)).RemoteCitationId);
+    }
+
+    [Fact]
+    public async Task J11_CitationsThatCannotBeStoredAfterTheirSubmission_FailTheSubmission()
+    {
+        var entities = Entities();
+        var entity = await CreateDevelopmentEntity(entities, "Unstored", "UnstoredCustomer");
+        using (var connection = new SqlConnection(_standIns.CreateDatabase("UnstoredCustomer", "SceCustomer.sql")))
+        {
+            connection.Open();
+            new SqlCommand("CREATE UNIQUE INDEX [OneCitationPerIncident] ON [Citation] ([IncidentId])", connection).ExecuteNonQuery();
+        }
+        var customer = new SceCustomerDatabase(entities.GetEntityDatabaseConnectionString(entity));
+
+        await Assert.ThrowsAsync<SqlException>(() => new Synchronizer(entities.CreateSyncSourceFromEntity(entity, customer), entities.CreateSyncPartnerFromEntity(entity, customer), customer).SubmitCitations());
     }
 
     [Fact]
