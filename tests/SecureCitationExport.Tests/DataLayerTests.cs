@@ -61,6 +61,13 @@ public class DataLayerTests(StandIns standIns)
         Assert.Equal(21, Assert.Single(page).TicketId);
         Assert.Single(database.GetPaginatedCitations(1, 2, null, null, "C-", null, null, null, null, out count));
         Assert.Equal(3, count);
+
+        database.InsertOrUpdateCitations([NewCitation(3, 31, "503")]);
+        Assert.Equal([11, 12, 31], database.GetActiveCitations(2).Select(c => c.TicketId).Order());
+        var inactive = NewCitation(1, 12, "501");
+        inactive.Active = false;
+        database.InsertOrUpdateCitations([inactive]);
+        Assert.Equal([11], database.GetActiveCitations(1).Select(c => c.TicketId));
     }
 
     [Fact]

@@ -117,15 +117,14 @@ namespace Vellalor.SecureCitationExport.Data.Database
         public IList<Citation> GetActiveCitations(int? maxIncidents = null)
         {
             // Without a limit, every active citation is returned. With a limit, the subquery
-            // selects up to @MaxQuantity incident ids, oldest modification first, and the outer
-            // query then returns every citation row with those incident ids. The limit counts
-            // incidents, so the result can hold more rows than the limit, and it can include
-            // inactive rows that share an incident id.
+            // selects up to @MaxQuantity distinct incident ids, oldest modification first, and the
+            // outer query then returns every active citation row with those incident ids. The
+            // limit counts incidents, so the result can hold more rows than the limit.
             string cmdText = maxIncidents == null
                 ? $"SELECT * FROM [{Citation.TABLE_NAME}] WHERE [{Citation.ACTIVE_COLUMN_NAME}] = 1"
-                : $"SELECT * FROM [{Citation.TABLE_NAME}] WHERE [{Citation.INCIDENT_ID_NAME}] IN " +
+                : $"SELECT * FROM [{Citation.TABLE_NAME}] WHERE [{Citation.ACTIVE_COLUMN_NAME}] = 1 AND [{Citation.INCIDENT_ID_NAME}] IN " +
                 $"(SELECT TOP(@MaxQuantity) [{Citation.INCIDENT_ID_NAME}] FROM [{Citation.TABLE_NAME}] " +
-                $"WHERE [{Citation.ACTIVE_COLUMN_NAME}] = 1 ORDER BY [{Citation.MODIFIED_DATE_COLUMN_NAME}] ASC)";
+                $"WHERE [{Citation.ACTIVE_COLUMN_NAME}] = 1 GROUP BY [{Citation.INCIDENT_ID_NAME}] ORDER BY MIN([{Citation.MODIFIED_DATE_COLUMN_NAME}]) ASC)";
 
             using (SqlCommand command = new SqlCommand(cmdText))
             {
