@@ -1,3 +1,4 @@
+using System.Collections.Concurrent;
 using System.IO;
 using System.Xml;
 using System.Xml.Serialization;
@@ -8,6 +9,10 @@ namespace Vellalor.Utilities;
 
 public static class Xml
 {
+    // The framework does not cache a serializer built with a root override, and each one loads an
+    // assembly that is never unloaded, so they are kept here by type and root.
+    private static readonly ConcurrentDictionary<(Type, string, string), XmlSerializer> Serializers = new();
+
     public static XmlElement Serialize<T>(T obj)
     {
         var serializer = new XmlSerializer(typeof(T));
@@ -39,7 +44,7 @@ public static class Xml
             Namespace = xmlElement.NamespaceURI,
         };
 
-        var serializer = new XmlSerializer(typeof(T), xmlRoot);
+        var serializer = Serializers.GetOrAdd((typeof(T), xmlRoot.ElementName, xmlRoot.Namespace), _ => new XmlSerializer(typeof(T), xmlRoot));
 
         using var reader = new XmlNodeReader(xmlElement);
         return (T)serializer.Deserialize(reader)!;
