@@ -208,11 +208,7 @@ public class ApiTests(StandIns standIns)
     {
         var database = UseManagementDatabase("J1UnstoredManagement");
         await AddActiveEntity(database, NewEntity("J1Unstored", "unstored"));
-        using (var connection = new SqlConnection(standIns.ConnectionString("J1UnstoredCustomer")))
-        {
-            connection.Open();
-            new SqlCommand("CREATE UNIQUE INDEX [OneCitationPerIncident] ON [Citation] ([IncidentId])", connection).ExecuteNonQuery();
-        }
+        StandIns.AllowOneCitationPerIncident(standIns.ConnectionString("J1UnstoredCustomer"));
 
         var response = await _api.PostAsync("/api/Citation", null);
 

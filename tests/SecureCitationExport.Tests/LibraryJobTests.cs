@@ -196,11 +196,7 @@ public class LibraryJobTests
     {
         var entities = Entities();
         var entity = await CreateDevelopmentEntity(entities, "Unstored", "UnstoredCustomer");
-        using (var connection = new SqlConnection(_standIns.CreateDatabase("UnstoredCustomer", "SceCustomer.sql")))
-        {
-            connection.Open();
-            new SqlCommand("CREATE UNIQUE INDEX [OneCitationPerIncident] ON [Citation] ([IncidentId])", connection).ExecuteNonQuery();
-        }
+        StandIns.AllowOneCitationPerIncident(_standIns.CreateDatabase("UnstoredCustomer", "SceCustomer.sql"));
         var customer = new SceCustomerDatabase(entities.GetEntityDatabaseConnectionString(entity));
 
         await Assert.ThrowsAsync<SqlException>(() => new Synchronizer(entities.CreateSyncSourceFromEntity(entity, customer), entities.CreateSyncPartnerFromEntity(entity, customer), customer).SubmitCitations());

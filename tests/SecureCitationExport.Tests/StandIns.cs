@@ -3,6 +3,7 @@ using System.Net.Sockets;
 using System.Text.Json;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Mvc.Testing;
+using Microsoft.Data.SqlClient;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging.Abstractions;
 using Stubs;
@@ -106,6 +107,14 @@ public sealed class StandIns : IDisposable
     {
         SqlServer.CreateDatabase(database, Script(script));
         return ConnectionString(database);
+    }
+
+    /// <summary>Lets a customer database hold one citation per incident, so that storing an incident's second ticket fails.</summary>
+    public static void AllowOneCitationPerIncident(string connectionString)
+    {
+        using var connection = new SqlConnection(connectionString);
+        connection.Open();
+        new SqlCommand("CREATE UNIQUE INDEX [OneCitationPerIncident] ON [Citation] ([IncidentId])", connection).ExecuteNonQuery();
     }
 
     /// <summary>The API as its Program starts it, in this process, with the settings above.</summary>
