@@ -13,8 +13,6 @@ public static class Json
     /// </summary>
     public static string GetStringProperty(JsonElement element, string propertyName)
     {
-        string propertyValue;
-
         JsonElement property;
         try
         {
@@ -40,13 +38,11 @@ public static class Json
 
         try
         {
-            propertyValue = property.GetString()!;
+            return property.GetString()!;
         }
         catch (Exception)
         {
             throw new InvalidCastException($"{propertyName} could not be parsed as a string");
         }
-
-        return propertyValue;
     }
 }

@@ -25,10 +25,8 @@ public static class Xml
             serializer.Serialize(xmlWriter, obj);
         }
 
-        string xmlString = stringWriter.ToString();
-
         var doc = new XmlDocument();
-        doc.LoadXml(xmlString);
+        doc.LoadXml(stringWriter.ToString());
 
         return doc.DocumentElement!;
     }
