@@ -34,10 +34,10 @@ namespace Vellalor.AzureKeyVault
             {
                 // A new client is built on each call, so nothing is cached between calls.
                 var keyClient = new KeyClient(new Uri(_KeyVaultUrl), credential);
-                var tmpNewerKeyVersion = keyClient.GetKey(_KeyName);
-                if (tmpNewerKeyVersion.Value.Properties.Version != this.KeyVersion)
+                var latestKey = keyClient.GetKey(_KeyName);
+                if (latestKey.Value.Properties.Version != this.KeyVersion)
                 {
-                    newerKeyVersion = tmpNewerKeyVersion.Value.Properties.Version;
+                    newerKeyVersion = latestKey.Value.Properties.Version;
                     return true;
                 }
             }

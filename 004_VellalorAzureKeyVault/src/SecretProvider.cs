@@ -86,7 +86,7 @@ namespace Vellalor.AzureKeyVault
                 throw new ArgumentException($"Secret name {secretName} is too long. Max length is {MAX_SECRET_PREFIX_LENGTH}.");
             }
 
-            string fullSecretName = $"{secretName}-{Guid.NewGuid().ToString()}";
+            string fullSecretName = $"{secretName}-{Guid.NewGuid()}";
             if (fullSecretName.Length > MAX_SECRET_NAME_LENGTH)
             {
                 throw new ArgumentException($"Secret name {fullSecretName} is too long. Max length is {MAX_SECRET_NAME_LENGTH}.");
