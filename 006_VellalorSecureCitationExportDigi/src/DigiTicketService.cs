@@ -19,7 +19,7 @@ public class DigiTicketService
     #endregion
 
     #region Private Fields
-    private readonly Microsoft.Extensions.Logging.ILogger _Logger;
+    private readonly ILogger _Logger;
 
     private readonly string _DigiTicketUrl;
     private readonly string _AuthenticationParameter;
@@ -57,13 +57,13 @@ public class DigiTicketService
     {
         // The request body is sent with a GET, so the server must read bodies on GET.
         JsonContent content = JsonContent.Create(autoExportRequest);
-        IList<AutoExportData?>? r = await DigiTicketApiRequestBase<IList<AutoExportData?>?>(
+        IList<AutoExportData?>? autoExportData = await DigiTicketApiRequestBase<IList<AutoExportData?>?>(
             API_PATH_AUTO_EXPORT, HttpMethod.Get, content);
 
         // Only the first element is used; an empty or missing list yields null.
-        if (r is null || r.Count < 1) return null;
+        if (autoExportData is null || autoExportData.Count < 1) return null;
 
-        return r[0];
+        return autoExportData[0];
     }
 
     public async Task<IList<TicketStatusInfo?>?> GetTicketStatus(IList<int> ticketIds)
@@ -85,10 +85,8 @@ public class DigiTicketService
         JsonContent content = JsonContent.Create(updateAutoExportStatusRequest);
         // An empty response body comes back as false here, never null, despite the nullable return
         // type.
-        bool r = await DigiTicketApiRequestBase<bool>(
+        return await DigiTicketApiRequestBase<bool>(
             API_PATH_UPDATE_AUTO_EXPORT_STATUS, HttpMethod.Put, content);
-
-        return r;
     }
     #endregion
 
@@ -116,11 +114,9 @@ public class DigiTicketService
 
         string jsonResponse = await response.Content.ReadAsStringAsync();
         // An empty body yields default(T): null for the list calls and false for the bool call.
-        T? t = (!string.IsNullOrEmpty(jsonResponse))
-            ? (JsonSerializer.Deserialize<T>(jsonResponse, _JsonSerializerOptions))
-            : (default);
-
-        return t;
+        return !string.IsNullOrEmpty(jsonResponse)
+            ? JsonSerializer.Deserialize<T>(jsonResponse, _JsonSerializerOptions)
+            : default;
     }
     #endregion
 }
