@@ -53,38 +53,38 @@ namespace Vellalor.SecureCitationExport.Data.Database.SceCustomer
             {
                 this.EChargingServiceMessageId = reader.GetInt32(reader.GetOrdinal(nameof(this.EChargingServiceMessageId)));
 
-                var ganEChargingResponseId = reader.GetOrdinal(nameof(this.EChargingResponseId));
-                if (!reader.IsDBNull(ganEChargingResponseId))
+                var eChargingResponseIdOrdinal = reader.GetOrdinal(nameof(this.EChargingResponseId));
+                if (!reader.IsDBNull(eChargingResponseIdOrdinal))
                 {
-                    this.EChargingResponseId = reader.GetInt32(ganEChargingResponseId);
+                    this.EChargingResponseId = reader.GetInt32(eChargingResponseIdOrdinal);
                 }
 
                 // MessageLevel is read without a null check, so a NULL in that column throws
                 // rather than leaving the empty-string default.
                 this.MessageLevel = reader.GetString(reader.GetOrdinal(nameof(this.MessageLevel)));
 
-                var ganFieldIndex = reader.GetOrdinal(nameof(this.FieldIndex));
-                if (!reader.IsDBNull(ganFieldIndex))
+                var fieldIndexOrdinal = reader.GetOrdinal(nameof(this.FieldIndex));
+                if (!reader.IsDBNull(fieldIndexOrdinal))
                 {
-                    this.FieldIndex = reader.GetString(ganFieldIndex);
+                    this.FieldIndex = reader.GetString(fieldIndexOrdinal);
                 }
 
-                var ganField = reader.GetOrdinal(nameof(this.Field));
-                if (!reader.IsDBNull(ganField))
+                var fieldOrdinal = reader.GetOrdinal(nameof(this.Field));
+                if (!reader.IsDBNull(fieldOrdinal))
                 {
-                    this.Field = reader.GetString(ganField);
+                    this.Field = reader.GetString(fieldOrdinal);
                 }
 
-                var ganText = reader.GetOrdinal(nameof(this.Text));
-                if (!reader.IsDBNull(ganText))
+                var textOrdinal = reader.GetOrdinal(nameof(this.Text));
+                if (!reader.IsDBNull(textOrdinal))
                 {
-                    this.Text = reader.GetString(ganText);
+                    this.Text = reader.GetString(textOrdinal);
                 }
 
-                var ganCode = reader.GetOrdinal(nameof(this.Code));
-                if (!reader.IsDBNull(ganCode))
+                var codeOrdinal = reader.GetOrdinal(nameof(this.Code));
+                if (!reader.IsDBNull(codeOrdinal))
                 {
-                    this.Code = reader.GetString(ganCode);
+                    this.Code = reader.GetString(codeOrdinal);
                 }
             }
         }

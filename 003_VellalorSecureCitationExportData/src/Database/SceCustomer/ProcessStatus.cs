@@ -101,18 +101,18 @@ namespace Vellalor.SecureCitationExport.Data.Database.SceCustomer
             {
                 this.ProcessStatusId = reader.GetInt32(reader.GetOrdinal(nameof(this.ProcessStatusId)));
 
-                var ganDigiTicketParameterKey = reader.GetOrdinal(nameof(this.DigiTicketParameterKey));
-                if (!reader.IsDBNull(ganDigiTicketParameterKey))
+                var digiTicketParameterKeyOrdinal = reader.GetOrdinal(nameof(this.DigiTicketParameterKey));
+                if (!reader.IsDBNull(digiTicketParameterKeyOrdinal))
                 {
-                    this.DigiTicketParameterKey = reader.GetString(ganDigiTicketParameterKey);
+                    this.DigiTicketParameterKey = reader.GetString(digiTicketParameterKeyOrdinal);
                 }
 
-                var ganBcaStatusType = reader.GetOrdinal(nameof(this.BcaStatusType));
-                if (!reader.IsDBNull(ganBcaStatusType))
+                var bcaStatusTypeOrdinal = reader.GetOrdinal(nameof(this.BcaStatusType));
+                if (!reader.IsDBNull(bcaStatusTypeOrdinal))
                 {
                     // BcaStatusType is stored as its name, not its number; a name not in the enum
                     // makes Enum.Parse throw.
-                    this.BcaStatusType = Enum.Parse<BcaStatusType>(reader.GetString(ganBcaStatusType));
+                    this.BcaStatusType = Enum.Parse<BcaStatusType>(reader.GetString(bcaStatusTypeOrdinal));
                 }
 
                 // Marked UTC without conversion, so Ticks match what was stored and Equals stays
@@ -124,30 +124,30 @@ namespace Vellalor.SecureCitationExport.Data.Database.SceCustomer
             // Runs after the base block, so a 1.2 row gets both the 1.0 columns and these.
             if (schemaVersion >= new Version("1.2"))
             {
-                var ganSceStatusType = reader.GetOrdinal(nameof(this.SceStatusType));
-                if (!reader.IsDBNull(ganSceStatusType))
+                var sceStatusTypeOrdinal = reader.GetOrdinal(nameof(this.SceStatusType));
+                if (!reader.IsDBNull(sceStatusTypeOrdinal))
                 {
                     // Stored as an integer and cast without a range check, so an unknown number
                     // becomes an undefined enum value.
-                    this.SceStatusType = (StatusType)reader.GetInt32(ganSceStatusType);
+                    this.SceStatusType = (StatusType)reader.GetInt32(sceStatusTypeOrdinal);
                 }
 
-                var ganSceStatusCategory = reader.GetOrdinal(nameof(this.SceStatusCategory));
-                if (!reader.IsDBNull(ganSceStatusCategory))
+                var sceStatusCategoryOrdinal = reader.GetOrdinal(nameof(this.SceStatusCategory));
+                if (!reader.IsDBNull(sceStatusCategoryOrdinal))
                 {
-                    this.SceStatusCategory = (StatusCategory)reader.GetInt32(ganSceStatusCategory);
+                    this.SceStatusCategory = (StatusCategory)reader.GetInt32(sceStatusCategoryOrdinal);
                 }
 
-                var ganSourceStatus = reader.GetOrdinal(nameof(this.SourceStatus));
-                if (!reader.IsDBNull(ganSourceStatus))
+                var sourceStatusOrdinal = reader.GetOrdinal(nameof(this.SourceStatus));
+                if (!reader.IsDBNull(sourceStatusOrdinal))
                 {
-                    this.SourceStatus = reader.GetString(ganSourceStatus);
+                    this.SourceStatus = reader.GetString(sourceStatusOrdinal);
                 }
 
-                var ganPartnerStatus = reader.GetOrdinal(nameof(this.PartnerStatus));
-                if (!reader.IsDBNull(ganPartnerStatus))
+                var partnerStatusOrdinal = reader.GetOrdinal(nameof(this.PartnerStatus));
+                if (!reader.IsDBNull(partnerStatusOrdinal))
                 {
-                    this.PartnerStatus = reader.GetString(ganPartnerStatus);
+                    this.PartnerStatus = reader.GetString(partnerStatusOrdinal);
                 }
             }
         }

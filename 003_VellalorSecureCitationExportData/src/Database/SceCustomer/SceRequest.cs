@@ -101,104 +101,104 @@ namespace Vellalor.SecureCitationExport.Data.Database.SceCustomer
                 // The identity column is read without a null check and is expected always present.
                 this.SceRequestId = reader.GetInt32(reader.GetOrdinal(nameof(this.SceRequestId)));
 
-                var ganSchemaVersion = reader.GetOrdinal(nameof(this.SchemaVersion));
-                if (!reader.IsDBNull(ganSchemaVersion))
+                var schemaVersionOrdinal = reader.GetOrdinal(nameof(this.SchemaVersion));
+                if (!reader.IsDBNull(schemaVersionOrdinal))
                 {
-                    this.SchemaVersion = reader.GetString(ganSchemaVersion);
+                    this.SchemaVersion = reader.GetString(schemaVersionOrdinal);
                 }
 
-                var ganRequestCategory = reader.GetOrdinal(nameof(this.RequestCategory));
-                if (!reader.IsDBNull(ganRequestCategory))
+                var requestCategoryOrdinal = reader.GetOrdinal(nameof(this.RequestCategory));
+                if (!reader.IsDBNull(requestCategoryOrdinal))
                 {
-                    this.RequestCategory = reader.GetString(ganRequestCategory);
+                    this.RequestCategory = reader.GetString(requestCategoryOrdinal);
                 }
 
-                var ganEventName = reader.GetOrdinal(nameof(this.EventName));
-                if (!reader.IsDBNull(ganEventName))
+                var eventNameOrdinal = reader.GetOrdinal(nameof(this.EventName));
+                if (!reader.IsDBNull(eventNameOrdinal))
                 {
-                    this.EventName = reader.GetString(ganEventName);
+                    this.EventName = reader.GetString(eventNameOrdinal);
                 }
 
-                var ganEventQualifier = reader.GetOrdinal(nameof(this.EventQualifier));
-                if (!reader.IsDBNull(ganEventQualifier))
+                var eventQualifierOrdinal = reader.GetOrdinal(nameof(this.EventQualifier));
+                if (!reader.IsDBNull(eventQualifierOrdinal))
                 {
-                    this.EventQualifier = reader.GetString(ganEventQualifier);
+                    this.EventQualifier = reader.GetString(eventQualifierOrdinal);
                 }
 
-                var ganSubmittingEntityOri = reader.GetOrdinal(nameof(this.SubmittingEntityOri));
-                if (!reader.IsDBNull(ganSubmittingEntityOri))
+                var submittingEntityOriOrdinal = reader.GetOrdinal(nameof(this.SubmittingEntityOri));
+                if (!reader.IsDBNull(submittingEntityOriOrdinal))
                 {
-                    this.SubmittingEntityOri = reader.GetString(ganSubmittingEntityOri);
+                    this.SubmittingEntityOri = reader.GetString(submittingEntityOriOrdinal);
                 }
 
-                var ganSubmittingEntityDeviceId = reader.GetOrdinal(nameof(this.SubmittingEntityDeviceId));
-                if (!reader.IsDBNull(ganSubmittingEntityDeviceId))
+                var submittingEntityDeviceIdOrdinal = reader.GetOrdinal(nameof(this.SubmittingEntityDeviceId));
+                if (!reader.IsDBNull(submittingEntityDeviceIdOrdinal))
                 {
-                    this.SubmittingEntityDeviceId = reader.GetString(ganSubmittingEntityDeviceId);
+                    this.SubmittingEntityDeviceId = reader.GetString(submittingEntityDeviceIdOrdinal);
                 }
 
                 // A NULL here leaves RequestCreatedDateTime at DateTime.MinValue.
-                var ganRequestCreatedDateTime = reader.GetOrdinal(nameof(this.RequestCreatedDateTime));
-                if (!reader.IsDBNull(ganRequestCreatedDateTime))
+                var requestCreatedDateTimeOrdinal = reader.GetOrdinal(nameof(this.RequestCreatedDateTime));
+                if (!reader.IsDBNull(requestCreatedDateTimeOrdinal))
                 {
                     // Tagged UTC without converting, so the stored clock time is kept as is.
                     this.RequestCreatedDateTime = DateTime.SpecifyKind(
-                        reader.GetDateTime(ganRequestCreatedDateTime),
+                        reader.GetDateTime(requestCreatedDateTimeOrdinal),
                         DateTimeKind.Utc);
                 }
 
-                var ganRequestEntityName = reader.GetOrdinal(nameof(this.RequestEntityName));
-                if (!reader.IsDBNull(ganRequestEntityName))
+                var requestEntityNameOrdinal = reader.GetOrdinal(nameof(this.RequestEntityName));
+                if (!reader.IsDBNull(requestEntityNameOrdinal))
                 {
-                    this.RequestEntityName = reader.GetString(ganRequestEntityName);
+                    this.RequestEntityName = reader.GetString(requestEntityNameOrdinal);
                 }
 
-                var ganRequestEntityOri = reader.GetOrdinal(nameof(this.RequestEntityOri));
-                if (!reader.IsDBNull(ganRequestEntityOri))
+                var requestEntityOriOrdinal = reader.GetOrdinal(nameof(this.RequestEntityOri));
+                if (!reader.IsDBNull(requestEntityOriOrdinal))
                 {
-                    this.RequestEntityOri = reader.GetString(ganRequestEntityOri);
+                    this.RequestEntityOri = reader.GetString(requestEntityOriOrdinal);
                 }
 
-                var ganRequestEntityDeviceId = reader.GetOrdinal(nameof(this.RequestEntityDeviceId));
-                if (!reader.IsDBNull(ganRequestEntityDeviceId))
+                var requestEntityDeviceIdOrdinal = reader.GetOrdinal(nameof(this.RequestEntityDeviceId));
+                if (!reader.IsDBNull(requestEntityDeviceIdOrdinal))
                 {
-                    this.RequestEntityDeviceId = reader.GetString(ganRequestEntityDeviceId);
+                    this.RequestEntityDeviceId = reader.GetString(requestEntityDeviceIdOrdinal);
                 }
 
-                var ganRequestEntityApplicationVersion = reader.GetOrdinal(nameof(this.RequestEntityApplicationVersion));
-                if (!reader.IsDBNull(ganRequestEntityApplicationVersion))
+                var requestEntityApplicationVersionOrdinal = reader.GetOrdinal(nameof(this.RequestEntityApplicationVersion));
+                if (!reader.IsDBNull(requestEntityApplicationVersionOrdinal))
                 {
-                    this.RequestEntityApplicationVersion = reader.GetString(ganRequestEntityApplicationVersion);
+                    this.RequestEntityApplicationVersion = reader.GetString(requestEntityApplicationVersionOrdinal);
                 }
 
-                var ganRequestUserId = reader.GetOrdinal(nameof(this.RequestUserId));
-                if (!reader.IsDBNull(ganRequestUserId))
+                var requestUserIdOrdinal = reader.GetOrdinal(nameof(this.RequestUserId));
+                if (!reader.IsDBNull(requestUserIdOrdinal))
                 {
-                    this.RequestUserId = reader.GetString(ganRequestUserId);
+                    this.RequestUserId = reader.GetString(requestUserIdOrdinal);
                 }
 
-                var ganWsaRoutingInfoTo = reader.GetOrdinal(nameof(this.WsaRoutingInfoTo));
-                if (!reader.IsDBNull(ganWsaRoutingInfoTo))
+                var wsaRoutingInfoToOrdinal = reader.GetOrdinal(nameof(this.WsaRoutingInfoTo));
+                if (!reader.IsDBNull(wsaRoutingInfoToOrdinal))
                 {
-                    this.WsaRoutingInfoTo = reader.GetString(ganWsaRoutingInfoTo);
+                    this.WsaRoutingInfoTo = reader.GetString(wsaRoutingInfoToOrdinal);
                 }
 
-                var ganWsaRoutingInfoAction = reader.GetOrdinal(nameof(this.WsaRoutingInfoAction));
-                if (!reader.IsDBNull(ganWsaRoutingInfoAction))
+                var wsaRoutingInfoActionOrdinal = reader.GetOrdinal(nameof(this.WsaRoutingInfoAction));
+                if (!reader.IsDBNull(wsaRoutingInfoActionOrdinal))
                 {
-                    this.WsaRoutingInfoAction = reader.GetString(ganWsaRoutingInfoAction);
+                    this.WsaRoutingInfoAction = reader.GetString(wsaRoutingInfoActionOrdinal);
                 }
 
-                var ganWsaMessageId = reader.GetOrdinal(nameof(this.WsaMessageId));
-                if (!reader.IsDBNull(ganWsaMessageId))
+                var wsaMessageIdOrdinal = reader.GetOrdinal(nameof(this.WsaMessageId));
+                if (!reader.IsDBNull(wsaMessageIdOrdinal))
                 {
-                    this.WsaMessageId = reader.GetString(ganWsaMessageId);
+                    this.WsaMessageId = reader.GetString(wsaMessageIdOrdinal);
                 }
 
-                var ganBcaCorrelationId = reader.GetOrdinal(nameof(this.BcaCorrelationId));
-                if (!reader.IsDBNull(ganBcaCorrelationId))
+                var bcaCorrelationIdOrdinal = reader.GetOrdinal(nameof(this.BcaCorrelationId));
+                if (!reader.IsDBNull(bcaCorrelationIdOrdinal))
                 {
-                    this.BcaCorrelationId = reader.GetString(ganBcaCorrelationId);
+                    this.BcaCorrelationId = reader.GetString(bcaCorrelationIdOrdinal);
                 }
             }
 
@@ -206,34 +206,34 @@ namespace Vellalor.SecureCitationExport.Data.Database.SceCustomer
             // the column is missing from an older result set.
             if (schemaVersion >= new Version("1.2"))
             {
-                var ganIncidentId = reader.GetOrdinal(nameof(this.IncidentId));
-                if (!reader.IsDBNull(ganIncidentId))
+                var incidentIdOrdinal = reader.GetOrdinal(nameof(this.IncidentId));
+                if (!reader.IsDBNull(incidentIdOrdinal))
                 {
-                    this.IncidentId = reader.GetInt32(ganIncidentId);
+                    this.IncidentId = reader.GetInt32(incidentIdOrdinal);
                 }
 
-                var ganTicketId = reader.GetOrdinal(nameof(this.TicketId));
-                if (!reader.IsDBNull(ganTicketId))
+                var ticketIdOrdinal = reader.GetOrdinal(nameof(this.TicketId));
+                if (!reader.IsDBNull(ticketIdOrdinal))
                 {
-                    this.TicketId = reader.GetInt32(ganTicketId);
+                    this.TicketId = reader.GetInt32(ticketIdOrdinal);
                 }
 
-                var ganMessageTrackingId = reader.GetOrdinal(nameof(this.MessageTrackingId));
-                if (!reader.IsDBNull(ganMessageTrackingId))
+                var messageTrackingIdOrdinal = reader.GetOrdinal(nameof(this.MessageTrackingId));
+                if (!reader.IsDBNull(messageTrackingIdOrdinal))
                 {
-                    this.MessageTrackingId = reader.GetString(ganMessageTrackingId);
+                    this.MessageTrackingId = reader.GetString(messageTrackingIdOrdinal);
                 }
 
-                var ganRemoteCitationId = reader.GetOrdinal(nameof(this.RemoteCitationId));
-                if (!reader.IsDBNull(ganRemoteCitationId))
+                var remoteCitationIdOrdinal = reader.GetOrdinal(nameof(this.RemoteCitationId));
+                if (!reader.IsDBNull(remoteCitationIdOrdinal))
                 {
-                    this.RemoteCitationId = reader.GetString(ganRemoteCitationId);
+                    this.RemoteCitationId = reader.GetString(remoteCitationIdOrdinal);
                 }
 
-                var ganRequestDetailsJson = reader.GetOrdinal(nameof(this.RequestDetailsJson));
-                if (!reader.IsDBNull(ganRequestDetailsJson))
+                var requestDetailsJsonOrdinal = reader.GetOrdinal(nameof(this.RequestDetailsJson));
+                if (!reader.IsDBNull(requestDetailsJsonOrdinal))
                 {
-                    this.RequestDetailsJson = reader.GetString(ganRequestDetailsJson);
+                    this.RequestDetailsJson = reader.GetString(requestDetailsJsonOrdinal);
                 }
             }
         }

@@ -41,30 +41,30 @@ namespace Vellalor.SecureCitationExport.Data.Database.SceCustomer
             {
                 this.SceResponseId = reader.GetInt32(reader.GetOrdinal(nameof(this.SceResponseId)));
 
-                var ganResponseDate = reader.GetOrdinal(nameof(this.ResponseDate));
-                if (!reader.IsDBNull(ganResponseDate))
+                var responseDateOrdinal = reader.GetOrdinal(nameof(this.ResponseDate));
+                if (!reader.IsDBNull(responseDateOrdinal))
                 {
                     // Unlike the other date columns, this value is not marked UTC and keeps the
                     // kind the reader returns.
-                    this.ResponseDate = reader.GetDateTime(ganResponseDate);
+                    this.ResponseDate = reader.GetDateTime(responseDateOrdinal);
                 }
 
-                var ganMessageTrackingId = reader.GetOrdinal(nameof(this.MessageTrackingId));
-                if (!reader.IsDBNull(ganMessageTrackingId))
+                var messageTrackingIdOrdinal = reader.GetOrdinal(nameof(this.MessageTrackingId));
+                if (!reader.IsDBNull(messageTrackingIdOrdinal))
                 {
-                    this.MessageTrackingId = reader.GetString(ganMessageTrackingId);
+                    this.MessageTrackingId = reader.GetString(messageTrackingIdOrdinal);
                 }
 
-                var ganRemoteCitationId = reader.GetOrdinal(nameof(this.RemoteCitationId));
-                if (!reader.IsDBNull(ganRemoteCitationId))
+                var remoteCitationIdOrdinal = reader.GetOrdinal(nameof(this.RemoteCitationId));
+                if (!reader.IsDBNull(remoteCitationIdOrdinal))
                 {
-                    this.RemoteCitationId = reader.GetString(ganRemoteCitationId);
+                    this.RemoteCitationId = reader.GetString(remoteCitationIdOrdinal);
                 }
 
-                var ganResponseDetailsJson = reader.GetOrdinal(nameof(this.ResponseDetailsJson));
-                if (!reader.IsDBNull(ganResponseDetailsJson))
+                var responseDetailsJsonOrdinal = reader.GetOrdinal(nameof(this.ResponseDetailsJson));
+                if (!reader.IsDBNull(responseDetailsJsonOrdinal))
                 {
-                    this.ResponseDetailsJson = reader.GetString(ganResponseDetailsJson);
+                    this.ResponseDetailsJson = reader.GetString(responseDetailsJsonOrdinal);
                 }
             }
         }

@@ -102,7 +102,7 @@ namespace Vellalor.SecureCitationExport.Data.Database.SceManagement
                 // is linked.
                 if (!reader.IsDBNull(digiTicketServiceAccountIdOrdinal))
                 {
-                    this.DigiTicketServiceAccountId = reader.GetInt32(reader.GetOrdinal("DigiTicketServiceAccountId"));
+                    this.DigiTicketServiceAccountId = reader.GetInt32(digiTicketServiceAccountIdOrdinal);
                 }
                 // Name has no null check, so a NULL name throws.
                 this.Name = reader.GetString(reader.GetOrdinal("Name"));
@@ -114,46 +114,46 @@ namespace Vellalor.SecureCitationExport.Data.Database.SceManagement
                 int oriOrdinal = reader.GetOrdinal("Ori");
                 if (!reader.IsDBNull(oriOrdinal))
                 {
-                    this.Ori = reader.GetString(reader.GetOrdinal("Ori"));
+                    this.Ori = reader.GetString(oriOrdinal);
                 }
                 int submittingSystemIdOrdinal = reader.GetOrdinal("SubmittingSystemId");
                 if (!reader.IsDBNull(submittingSystemIdOrdinal))
                 {
-                    this.SubmittingSystemId = reader.GetString(reader.GetOrdinal("SubmittingSystemId"));
+                    this.SubmittingSystemId = reader.GetString(submittingSystemIdOrdinal);
                 }
                 int submittingSystemPasswordOrdinal = reader.GetOrdinal("SubmittingSystemPassword");
                 if (!reader.IsDBNull(submittingSystemPasswordOrdinal))
                 {
-                    this.SubmittingSystemPassword = reader.GetString(reader.GetOrdinal("SubmittingSystemPassword"));
+                    this.SubmittingSystemPassword = reader.GetString(submittingSystemPasswordOrdinal);
                 }
                 int requestUserIdOrdinal = reader.GetOrdinal("RequestUserId");
                 if (!reader.IsDBNull(requestUserIdOrdinal))
                 {
-                    this.RequestUserId = reader.GetString(reader.GetOrdinal("RequestUserId"));
+                    this.RequestUserId = reader.GetString(requestUserIdOrdinal);
                 }
                 int connectionStringSettingNameOrdinal = reader.GetOrdinal("ConnectionStringSettingName");
                 if (!reader.IsDBNull(connectionStringSettingNameOrdinal))
                 {
-                    this.ConnectionStringSettingName = reader.GetString(reader.GetOrdinal("ConnectionStringSettingName"));
+                    this.ConnectionStringSettingName = reader.GetString(connectionStringSettingNameOrdinal);
                 }
                 int digiTicketUrlOrdinal = reader.GetOrdinal("DigiTicketUrl");
                 if (!reader.IsDBNull(digiTicketUrlOrdinal))
                 {
-                    this.DigiTicketUrl = reader.GetString(reader.GetOrdinal("DigiTicketUrl"));
+                    this.DigiTicketUrl = reader.GetString(digiTicketUrlOrdinal);
                 }
                 int digiTicketExporterOrdinal = reader.GetOrdinal("DigiTicketExporter");
                 if (!reader.IsDBNull(digiTicketExporterOrdinal))
                 {
-                    this.DigiTicketExporter = reader.GetString(reader.GetOrdinal("DigiTicketExporter"));
+                    this.DigiTicketExporter = reader.GetString(digiTicketExporterOrdinal);
                 }
-                int lastCheckedDate = reader.GetOrdinal("LastCheckedDate");
+                int lastCheckedDateOrdinal = reader.GetOrdinal("LastCheckedDate");
                 // A NULL date leaves DateTime.MinValue in place.
-                if (!reader.IsDBNull(lastCheckedDate))
+                if (!reader.IsDBNull(lastCheckedDateOrdinal))
                 {
                     // The stored value has no kind, so it is marked as UTC without being
                     // converted; values written in local time would be read as wrong.
                     this.LastCheckedDate = DateTime.SpecifyKind(
-                        reader.GetDateTime(lastCheckedDate),
+                        reader.GetDateTime(lastCheckedDateOrdinal),
                         DateTimeKind.Utc);
                 }
                 this.Active = reader.GetBoolean(reader.GetOrdinal("Active"));
