@@ -297,14 +297,14 @@ public class MetadataDatabase
     {
         string metadataValue;
 
-        using (SqlConnection modelDbConn = new SqlConnection(ConnectionString))
+        using (SqlConnection connection = new SqlConnection(ConnectionString))
         {
             try
             {
                 _logger.LogInformation(LOGMSG_OPENING_CONNECTION, DatabaseName);
                 try
                 {
-                    modelDbConn.Open();
+                    connection.Open();
                 }
                 catch (Exception ex)
                 {
@@ -314,16 +314,16 @@ public class MetadataDatabase
 
                 _logger.LogInformation(LOGMSG_OPENED_CONNECTION, DatabaseName);
 
-                using (SqlCommand cmd = new SqlCommand(SQL_SELECT_METADATA, modelDbConn))
+                using (SqlCommand command = new SqlCommand(SQL_SELECT_METADATA, connection))
                 {
-                    cmd.Parameters.AddWithValue("@NameOfObject", nameOfObject);
+                    command.Parameters.AddWithValue("@NameOfObject", nameOfObject);
 
                     _logger.LogInformation("Selecting metadata value for '{MetadataObjectName}'", nameOfObject);
 
                     try
                     {
                         // A DBNull value becomes an empty string, not null.
-                        metadataValue = cmd.ExecuteScalar()?.ToString();
+                        metadataValue = command.ExecuteScalar()?.ToString();
                     }
                     catch (Exception ex)
                     {
@@ -334,12 +334,12 @@ public class MetadataDatabase
             }
             finally
             {
-                if (modelDbConn.State == System.Data.ConnectionState.Open)
+                if (connection.State == System.Data.ConnectionState.Open)
                 {
                     _logger.LogInformation(LOGMSG_CLOSING_CONNECTION, DatabaseName);
                     try
                     {
-                        modelDbConn.Close();
+                        connection.Close();
                         _logger.LogInformation(LOGMSG_CLOSED_CONNECTION, DatabaseName);
                     }
                     catch (Exception ex)
@@ -470,10 +470,10 @@ public class MetadataDatabase
                     {
                         while (dataReader.Read())
                         {
-                            T? db_object = DatabaseObject<T>.CreateFromReader(dataReader, SchemaVersion);
-                            if (db_object != null)
+                            T? databaseObject = DatabaseObject<T>.CreateFromReader(dataReader, SchemaVersion);
+                            if (databaseObject != null)
                             {
-                                results.Add(db_object);
+                                results.Add(databaseObject);
                             }
                         }
 
@@ -534,11 +534,11 @@ public class MetadataDatabase
                 command.Connection = connection;
                 try
                 {
-                    var retVal = command.ExecuteScalar();
+                    var scalar = command.ExecuteScalar();
 
-                    if (retVal != null)
+                    if (scalar != null)
                     {
-                        if (int.TryParse(retVal.ToString(), out int count))
+                        if (int.TryParse(scalar.ToString(), out int count))
                         {
                             result = count;
                         }
@@ -576,7 +576,7 @@ public class MetadataDatabase
     /// </summary>
     protected static void AddParameter(SqlCommand command, string parameterName, object value)
     {
-        if (value is null || (value is string && string.IsNullOrEmpty((string)value)))
+        if (value is null || (value is string text && string.IsNullOrEmpty(text)))
         {
             command.Parameters.AddWithValue(parameterName, DBNull.Value);
         }

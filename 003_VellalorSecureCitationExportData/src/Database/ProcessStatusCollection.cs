@@ -6,11 +6,11 @@ namespace Vellalor.SecureCitationExport.Data.Database
     public class ProcessStatusCollection
     {
         private readonly IList<ProcessStatus> _processStatuses;
-        private readonly bool _useBackwardsCompatability;
+        private readonly bool _useBackwardsCompatibility;
         public ProcessStatusCollection(IList<ProcessStatus> processStatuses, bool useBackwardsCompatibility = false)
         {
             _processStatuses = processStatuses;
-            _useBackwardsCompatability = useBackwardsCompatibility;
+            _useBackwardsCompatibility = useBackwardsCompatibility;
 
             // Keys match ignoring case, but only on the whole status text. A partial match falls
             // through to Unknown.
@@ -68,7 +68,7 @@ namespace Vellalor.SecureCitationExport.Data.Database
 
             // In backwards-compatibility mode only the active-row check above applies. The
             // status-type and duplicate checks are skipped.
-            if (!_useBackwardsCompatability)
+            if (!_useBackwardsCompatibility)
             {
                 if (!_processStatuses.Any(ps => ps.SceStatusType == StatusType.Unknown && ps.Active))
                 {
@@ -124,7 +124,7 @@ namespace Vellalor.SecureCitationExport.Data.Database
 
             ProcessStatus? status;
 
-            if (_useBackwardsCompatability)
+            if (_useBackwardsCompatibility)
             {
                 // In backwards-compatibility mode the configured PartnerStatus values are not
                 // used. Text is mapped through the fixed tables, and anything unmatched resolves
@@ -170,7 +170,7 @@ namespace Vellalor.SecureCitationExport.Data.Database
 
             IEnumerable<ProcessStatus>? statuses;
 
-            if (_useBackwardsCompatability)
+            if (_useBackwardsCompatibility)
             {
                 // Matching here is exact and case-sensitive against DigiTicketParameterKey, and
                 // only active rows count. An empty result is returned as-is, with no Unknown
@@ -228,10 +228,8 @@ namespace Vellalor.SecureCitationExport.Data.Database
 
             // The first row in list order with this BcaStatusType is used, whether or not it is
             // active.
-            ProcessStatus returnVal = _processStatuses.FirstOrDefault(x => x.BcaStatusType == bcaStatusType)
+            return _processStatuses.FirstOrDefault(x => x.BcaStatusType == bcaStatusType)
                 ?? throw new Exception($"ProcessStatus with BcaStatus of '{bcaStatusType}' not found in cache.");
-
-            return returnVal;
         }
 
         private ProcessStatus LookupProcessStatusByBcaErrorMessage(string bcaErrorMessage)
@@ -244,8 +242,8 @@ namespace Vellalor.SecureCitationExport.Data.Database
                 // case-sensitive even though the dictionary itself ignores case.
                 if (BcaErrorMessageStatusDictionary_V1_0.Any(x => bcaErrorMessage.Contains(x.Key)))
                 {
-                    var bcaStatus = BcaErrorMessageStatusDictionary_V1_0.First(x => bcaErrorMessage.Contains(x.Key));
-                    bcaStatusType = bcaStatus.Value;
+                    var errorMessageStatus = BcaErrorMessageStatusDictionary_V1_0.First(x => bcaErrorMessage.Contains(x.Key));
+                    bcaStatusType = errorMessageStatus.Value;
                 }
             }
             catch (ArgumentNullException)
@@ -259,10 +257,8 @@ namespace Vellalor.SecureCitationExport.Data.Database
             }
 
             // Throws when the list has no row for the resolved type, including Unknown.
-            ProcessStatus returnVal = _processStatuses.FirstOrDefault(x => x.BcaStatusType == bcaStatusType)
+            return _processStatuses.FirstOrDefault(x => x.BcaStatusType == bcaStatusType)
                 ?? throw new Exception($"ProcessStatus with BcaStatus of '{bcaStatusType}' not found in cache.");
-
-            return returnVal;
         }
     }
 }

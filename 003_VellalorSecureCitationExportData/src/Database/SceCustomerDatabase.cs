@@ -595,7 +595,7 @@ namespace Vellalor.SecureCitationExport.Data.Database
         /// this runs.
         /// </summary>
         private void InsertEChargingCitationStatuses(
-            IList<EChargingCitationStatus> eChargingCitationStatus,
+            IList<EChargingCitationStatus> eChargingCitationStatuses,
             SqlConnection connection,
             SqlTransaction transaction)
         {
@@ -604,15 +604,15 @@ namespace Vellalor.SecureCitationExport.Data.Database
 
             string commandText = GetInsertStringFromPropertyNames(propertyNames, EChargingCitationStatus.TABLE_NAME, true);
 
-            foreach (EChargingCitationStatus eChargingCitationStatus2 in eChargingCitationStatus)
+            foreach (EChargingCitationStatus eChargingCitationStatus in eChargingCitationStatuses)
             {
                 using (SqlCommand command = new SqlCommand(commandText, connection, transaction))
                 {
-                    AddParameter(command, "@EChargingResponseId", eChargingCitationStatus2.EChargingResponseId);
-                    AddParameter(command, "@EChargingCitationId", eChargingCitationStatus2.EChargingCitationId);
-                    AddParameter(command, "@Status", eChargingCitationStatus2.Status);
-                    AddParameter(command, "@CourtCaseNumber", eChargingCitationStatus2.CourtCaseNumber);
-                    AddParameter(command, "@ErrorMessage", eChargingCitationStatus2.ErrorMessage);
+                    AddParameter(command, "@EChargingResponseId", eChargingCitationStatus.EChargingResponseId);
+                    AddParameter(command, "@EChargingCitationId", eChargingCitationStatus.EChargingCitationId);
+                    AddParameter(command, "@Status", eChargingCitationStatus.Status);
+                    AddParameter(command, "@CourtCaseNumber", eChargingCitationStatus.CourtCaseNumber);
+                    AddParameter(command, "@ErrorMessage", eChargingCitationStatus.ErrorMessage);
 
                     int recordId = Convert.ToInt32(command.ExecuteScalar());
 

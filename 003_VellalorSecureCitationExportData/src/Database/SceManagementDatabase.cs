@@ -131,7 +131,7 @@ namespace Vellalor.SecureCitationExport.Data.Database
             using (_Logger.BeginScope(LOG_SCOPE))
             {
                 IList<Entity> entities;
-                Entity ret = null;
+                Entity lockedEntity = null;
                 try
                 {
                     string selectString;
@@ -234,12 +234,12 @@ namespace Vellalor.SecureCitationExport.Data.Database
                         if (entityFromTable != null && !updatedEntity.CheckStartDate.Equals(entityFromTable.CheckStartDate))
                         {
                             _Logger.LogInformation("Successfully updated CheckStartDate of Entity with ID of '{entityId}'", updatedEntity.EntityId);
-                            ret = entityFromTable;
-                            SelectEntityForeignObjects(ret);
+                            lockedEntity = entityFromTable;
+                            SelectEntityForeignObjects(lockedEntity);
                         }
                         else
                         {
-                            // A missing row or an unchanged CheckStartDate leaves ret null, so the
+                            // A missing row or an unchanged CheckStartDate leaves lockedEntity null, so the
                             // caller treats this the same as having nothing to sync.
                             _Logger.LogError("Failed to update CheckStartDate of Entity with ID of '{entityId}'", updatedEntity.EntityId);
                         }
@@ -251,7 +251,7 @@ namespace Vellalor.SecureCitationExport.Data.Database
                     throw;
                 }
 
-                return ret;
+                return lockedEntity;
             }
         }
         
@@ -294,7 +294,7 @@ namespace Vellalor.SecureCitationExport.Data.Database
         /// </summary>
         public SyncPartnerSettings GetSyncPartnerSettings(SyncPartnerType syncPartnerType)
         {
-            SyncPartnerSettings ret = null;
+            SyncPartnerSettings syncPartnerSettings = null;
             try
             {
                 using (var cmd = new SqlCommand($"SELECT TOP 1 * FROM [{nameof(SyncPartnerSettings)}] WHERE [{nameof(SyncPartnerSettings.SyncPartnerType)}] = @{nameof(SyncPartnerSettings.SyncPartnerType)} AND [{nameof(SyncPartnerSettings.Active)}] = @{nameof(SyncPartnerSettings.Active)}"))
@@ -306,7 +306,7 @@ namespace Vellalor.SecureCitationExport.Data.Database
 
                     if (syncPartnerSettingsEntries.Count > 0)
                     {
-                        ret = syncPartnerSettingsEntries.First();
+                        syncPartnerSettings = syncPartnerSettingsEntries.First();
                     }
                 }
             }
@@ -316,7 +316,7 @@ namespace Vellalor.SecureCitationExport.Data.Database
                 throw;
             }
 
-            return ret;
+            return syncPartnerSettings;
         }
 
         /// <summary>
@@ -326,7 +326,7 @@ namespace Vellalor.SecureCitationExport.Data.Database
         /// </summary>
         public SyncSourceSettings GetSyncSourceSettings(SyncSourceType syncSourceType)
         {
-            SyncSourceSettings ret = null;
+            SyncSourceSettings syncSourceSettings = null;
             try
             {
                 using (var cmd = new SqlCommand($"SELECT TOP 1 * FROM [{nameof(SyncSourceSettings)}] WHERE [{nameof(SyncSourceSettings.SyncSourceType)}] = @{nameof(SyncSourceSettings.SyncSourceType)} AND [{nameof(SyncSourceSettings.Active)}] = @{nameof(SyncSourceSettings.Active)}"))
@@ -338,7 +338,7 @@ namespace Vellalor.SecureCitationExport.Data.Database
 
                     if (syncSourceSettingsEntries.Count > 0)
                     {
-                        ret = syncSourceSettingsEntries.First();
+                        syncSourceSettings = syncSourceSettingsEntries.First();
                     }
                 }
             }
@@ -348,7 +348,7 @@ namespace Vellalor.SecureCitationExport.Data.Database
                 throw;
             }
 
-            return ret;
+            return syncSourceSettings;
         }
 
         private void InsertOrUpdateSyncSourceSettings(SyncSourceSettings syncSourceSettings, SqlConnection connection, SqlTransaction transaction)
@@ -595,19 +595,19 @@ namespace Vellalor.SecureCitationExport.Data.Database
                 throw new ArgumentNullException(nameof(entity));
             }
 
-            string entitySourceSettings = null;
-            string entityPartnerSettings = null;
+            string entitySourceSettingsInsertString = null;
+            string entityPartnerSettingsInsertString = null;
             if (entity.EntitySourceSettings != null)
             {
                 var entitySourceSettingsColumns = DatabaseObject<EntitySourceSettings>.GetDatabaseColumns(SchemaVersion);
                 entitySourceSettingsColumns.Remove(nameof(EntitySourceSettings.EntitySourceSettingsId));
-                entitySourceSettings = GetInsertStringFromPropertyNames(entitySourceSettingsColumns, nameof(EntitySourceSettings), true);
+                entitySourceSettingsInsertString = GetInsertStringFromPropertyNames(entitySourceSettingsColumns, nameof(EntitySourceSettings), true);
             }
             if (entity.EntityPartnerSettings != null)
             {
                 var entityPartnerSettingsColumns = DatabaseObject<EntityPartnerSettings>.GetDatabaseColumns(SchemaVersion);
                 entityPartnerSettingsColumns.Remove(nameof(EntityPartnerSettings.EntityPartnerSettingsId));
-                entityPartnerSettings = GetInsertStringFromPropertyNames(entityPartnerSettingsColumns, nameof(EntityPartnerSettings), true);
+                entityPartnerSettingsInsertString = GetInsertStringFromPropertyNames(entityPartnerSettingsColumns, nameof(EntityPartnerSettings), true);
             }
 
             var entityColumns = DatabaseObject<Entity>.GetDatabaseColumns(SchemaVersion);
@@ -637,9 +637,9 @@ namespace Vellalor.SecureCitationExport.Data.Database
 
                 // The insert string and the object are checked together; both are null or both are
                 // set by the code above.
-                if (entitySourceSettings != null && entity.EntitySourceSettings != null)
+                if (entitySourceSettingsInsertString != null && entity.EntitySourceSettings != null)
                 {
-                    using (var entitySourceSettingsInsert = new SqlCommand(entitySourceSettings, connection, transaction))
+                    using (var entitySourceSettingsInsert = new SqlCommand(entitySourceSettingsInsertString, connection, transaction))
                     {
                         AddParameter(entitySourceSettingsInsert, $"@{nameof(IEntitySetting.Version)}", entity.EntitySourceSettings.Version);
                         AddParameter(entitySourceSettingsInsert, $"@{nameof(IEntitySetting.Values)}", entity.EntitySourceSettings.Values);
@@ -651,9 +651,9 @@ namespace Vellalor.SecureCitationExport.Data.Database
                     }
                 }
 
-                if (entityPartnerSettings != null && entity.EntityPartnerSettings != null)
+                if (entityPartnerSettingsInsertString != null && entity.EntityPartnerSettings != null)
                 {
-                    using (var entityPartnerSettingsInsert = new SqlCommand(entityPartnerSettings, connection, transaction))
+                    using (var entityPartnerSettingsInsert = new SqlCommand(entityPartnerSettingsInsertString, connection, transaction))
                     {
                         AddParameter(entityPartnerSettingsInsert, $"@{nameof(IEntitySetting.Version)}", entity.EntityPartnerSettings.Version);
                         AddParameter(entityPartnerSettingsInsert, $"@{nameof(IEntitySetting.Values)}", entity.EntityPartnerSettings.Values);
