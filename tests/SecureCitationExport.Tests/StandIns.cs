@@ -120,7 +120,7 @@ public sealed class StandIns : IDisposable
     /// <summary>The API as its Program starts it, in this process, with the settings above.</summary>
     public HttpClient Api() => new WebApplicationFactory<Vellalor.SecureCitationExportAPI.Settings>().CreateClient();
 
-    private static string Script(string name) => Path.Combine(Root, "003_VellalorSecureCitationExportData", "sql", name);
+    private static string Script(string name) => Path.Combine(Root, "src", "Vellalor.SecureCitationExport.Data", "sql", name);
 
     private static int FreePort()
     {
