@@ -86,7 +86,7 @@ public class EntityManager : SceManagerBase
 
         string submittingSystemIdSecretName;
         string submittingSystemPasswordSecretName;
-        string digitTicketServiceAccountPasswordSecretName;
+        string digiTicketServiceAccountPasswordSecretName;
 
         try
         {
@@ -95,7 +95,7 @@ public class EntityManager : SceManagerBase
             // fails, the ID and password secrets are removed.
             submittingSystemIdSecretName = await CreateSecretWithRollbackAsync($"{name}-SubmittingSystemId", submittingSystemId, "BCA System ID");
             submittingSystemPasswordSecretName = await CreateSecretWithRollbackAsync($"{name}-SubmittingSystemPassword", submittingSystemPassword, "BCA System Password", submittingSystemIdSecretName);
-            digitTicketServiceAccountPasswordSecretName = await CreateSecretWithRollbackAsync($"{name}-DigiTicketServiceAccountPassword", digiTicketServiceAccountPassword, "digiTICKET Password", submittingSystemIdSecretName, submittingSystemPasswordSecretName);
+            digiTicketServiceAccountPasswordSecretName = await CreateSecretWithRollbackAsync($"{name}-DigiTicketServiceAccountPassword", digiTicketServiceAccountPassword, "digiTICKET Password", submittingSystemIdSecretName, submittingSystemPasswordSecretName);
         }
         catch (Exception)
         {
@@ -116,7 +116,7 @@ public class EntityManager : SceManagerBase
             DigiTicketServiceAccount = new DigiTicketServiceAccount()
             {
                 Username = digiTicketServiceAccountUsername,
-                Password = digitTicketServiceAccountPasswordSecretName,
+                Password = digiTicketServiceAccountPasswordSecretName,
             }
         };
 
@@ -129,14 +129,14 @@ public class EntityManager : SceManagerBase
         }
         catch (Exception ex)
         {
-            _logger.LogError(ex, $"Attempt to insert Entity to SCE Management Database failed.");
+            _logger.LogError(ex, "Attempt to insert Entity to SCE Management Database failed.");
             _logger.LogInformation("Attempting to delete unused secrets from Azure KeyVault.");
             try
             {
                 await RollbackSecretsAsync(
                     submittingSystemIdSecretName,
                     submittingSystemPasswordSecretName,
-                    digitTicketServiceAccountPasswordSecretName);
+                    digiTicketServiceAccountPasswordSecretName);
             }
             catch (Exception ex2)
             {
@@ -225,9 +225,9 @@ public class EntityManager : SceManagerBase
             }
             if (entityPartnerSettings is not null)
             {
-                entitySourceSettingsValuesJson = JsonSerializer.Serialize(entityPartnerSettings.Values, JsonSerializerOptions);
+                var entityPartnerSettingsValuesJson = JsonSerializer.Serialize(entityPartnerSettings.Values, JsonSerializerOptions);
                 var entityPartnerSettingsSecretsJson = await CreateEntitySecretsJson(name, entityPartnerSettings.NamedSecrets, syncPartnerTypeEnum.ToString(), rollbackSecretNames);
-                newEntity.EntityPartnerSettings = new EntityPartnerSettings() { Version = entityPartnerSettings.Version, Values = entitySourceSettingsValuesJson, NamedSecrets = entityPartnerSettingsSecretsJson, ModifiedDate = DateTime.UtcNow, Active = true };
+                newEntity.EntityPartnerSettings = new EntityPartnerSettings() { Version = entityPartnerSettings.Version, Values = entityPartnerSettingsValuesJson, NamedSecrets = entityPartnerSettingsSecretsJson, ModifiedDate = DateTime.UtcNow, Active = true };
                 if (!SceProviderCache.SyncPartnerProviders[syncPartnerTypeEnum].ValidateEntityPartnerSettings(newEntity.EntityPartnerSettings, JsonSerializerOptions, out _))
                 {
                     throw new Exception($"The EntityPartnerSettings JSON for entity '{name}' is not valid for the SyncPartnerType '{syncPartnerTypeEnum}'.");
@@ -249,7 +249,7 @@ public class EntityManager : SceManagerBase
         }
         catch (Exception ex)
         {
-            _logger.LogError(ex, $"Attempt to insert Entity to SCE Management Database failed.");
+            _logger.LogError(ex, "Attempt to insert Entity to SCE Management Database failed.");
             _logger.LogInformation("Attempting to delete unused secrets from Named Secret Provider.");
             try
             {
@@ -376,7 +376,7 @@ public class EntityManager : SceManagerBase
     /// </summary>
     private async Task<string> CreateEntitySecretsJson(string entityName, Dictionary<string, string> namedSecrets, string settingsTypeName, List<string> rollbackSecretNames)
     {
-        var completeEntitySourceSettings = new Dictionary<string, object>();
+        var createdSecretNames = new Dictionary<string, object>();
         foreach (var secret in namedSecrets)
         {
             var createdSecretName = await CreateFormattedSecret(entityName, secret.Key, secret.Value, settingsTypeName);
@@ -385,10 +385,10 @@ public class EntityManager : SceManagerBase
             _logger.LogInformation("Successfully created secret {SecretName} in INamedSecretProvider.", createdSecretName.Replace(Environment.NewLine, ""));
             rollbackSecretNames.Add(createdSecretName);
 
-            completeEntitySourceSettings[secret.Key] = createdSecretName;
+            createdSecretNames[secret.Key] = createdSecretName;
         }
 
-        return JsonSerializer.Serialize(completeEntitySourceSettings, JsonSerializerOptions);
+        return JsonSerializer.Serialize(createdSecretNames, JsonSerializerOptions);
     }
 
     /// <summary>
@@ -420,7 +420,7 @@ public class EntityManager : SceManagerBase
             // up secrets created after this call returns.
             _logger.LogError("The following exception occurred while creating a secret for {SecretName} in INamedSecretProvider: {ExceptionMessage}", secretName.Replace(Environment.NewLine, ""), ex.Message);
             await RollbackSecretsAsync(rollbackSecretNames);
-            throw new Exception($"Could not create secret with INamedSecretProvider");
+            throw new Exception("Could not create secret with INamedSecretProvider");
         }
 
         return createdSecretName;
@@ -748,14 +748,12 @@ public class EntityManager : SceManagerBase
             }
         }
 
-        KeyValuePair<string, string> secret;
         try
         {
             // Create new secrets.
             // Do not attempt to update any actual secret values until a final validation has been done.
-            foreach (var secretToAdd in secretsToAdd)
+            foreach (var secret in secretsToAdd)
             {
-                secret = secretToAdd;
                 var createdSecretName = await CreateFormattedSecret(entityName, secret.Key, secret.Value, entitySettingType);
                 rollbackSecrets.Add(createdSecretName);
                 pendingUpdates.Add(secret.Key);
@@ -783,9 +781,8 @@ public class EntityManager : SceManagerBase
         }
 
         // Finally, commit values for secrets that were not new, and mark them as success/fail as appropriate.
-        foreach (var secretToUpdate in secretsToUpdate)
+        foreach (var secret in secretsToUpdate)
         {
-            secret = secretToUpdate;
             if (existingSecrets.TryGetValue(secret.Key, out var existingSecretName))
             {
                 try
@@ -801,9 +798,8 @@ public class EntityManager : SceManagerBase
         }
 
         // Do "deletes" in provider last, so rollback doesn't break stuff if anything up to this point fails.
-        foreach (var secretToDelete in secretsToDelete)
+        foreach (var secret in secretsToDelete)
         {
-            secret = secretToDelete;
             try
             {
                 await _namedSecretProvider.DeleteSecretAsync(secret.Value);

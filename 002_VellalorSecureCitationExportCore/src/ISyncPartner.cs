@@ -11,7 +11,7 @@ namespace Vellalor.SecureCitationExport.Core
     {
         string PartnerName { get; }
         /// <summary>
-        /// Configured ActiveSyncPartner SyncSetiings 
+        /// Configured ActiveSyncPartner SyncSettings
         /// </summary>
         ISyncPartnerSettings SyncSettings { get; }
 

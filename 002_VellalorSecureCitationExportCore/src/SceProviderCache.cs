@@ -12,22 +12,22 @@ namespace Vellalor.SecureCitationExport.Core;
 /// </summary>
 public static class SceProviderCache
 {
-    private static readonly Dictionary<SyncPartnerType, ISyncPartnerProvider> _syncPartnerInitializers = [];
-    private static readonly Dictionary<SyncSourceType, ISyncSourceProvider> _syncSourceInitializers = [];
+    private static readonly Dictionary<SyncPartnerType, ISyncPartnerProvider> _syncPartnerProviders = [];
+    private static readonly Dictionary<SyncSourceType, ISyncSourceProvider> _syncSourceProviders = [];
 
     /// <summary>
     /// Read-only view over the live dictionary, so later registrations show up through it.
     /// </summary>
-    public static IReadOnlyDictionary<SyncPartnerType, ISyncPartnerProvider> SyncPartnerProviders => _syncPartnerInitializers;
+    public static IReadOnlyDictionary<SyncPartnerType, ISyncPartnerProvider> SyncPartnerProviders => _syncPartnerProviders;
 
-    public static IReadOnlyDictionary<SyncSourceType, ISyncSourceProvider> SyncSourceProviders => _syncSourceInitializers;
+    public static IReadOnlyDictionary<SyncSourceType, ISyncSourceProvider> SyncSourceProviders => _syncSourceProviders;
 
     /// <summary>
     /// Registering the same type again replaces the earlier provider rather than failing.
     /// </summary>
     public static void RegisterSourceProvider(SyncSourceType syncSourceType, ISyncSourceProvider syncSourceProvider) =>
-        _syncSourceInitializers[syncSourceType] = syncSourceProvider ?? throw new ArgumentNullException(nameof(syncSourceProvider), "Sync source provider cannot be null");
+        _syncSourceProviders[syncSourceType] = syncSourceProvider ?? throw new ArgumentNullException(nameof(syncSourceProvider), "Sync source provider cannot be null");
 
     public static void RegisterPartnerProvider(SyncPartnerType syncPartnerType, ISyncPartnerProvider syncPartnerProvider) =>
-        _syncPartnerInitializers[syncPartnerType] = syncPartnerProvider ?? throw new ArgumentNullException(nameof(syncPartnerProvider), "Sync partner provider cannot be null");
+        _syncPartnerProviders[syncPartnerType] = syncPartnerProvider ?? throw new ArgumentNullException(nameof(syncPartnerProvider), "Sync partner provider cannot be null");
 }

@@ -138,10 +138,10 @@ namespace Vellalor.SecureCitationExport.Core
                 return false;
             }
 
-            TSyncPartnerSettings synchronizerSettings;
+            TSyncPartnerSettings syncPartnerSettingsObject;
             try
             {
-                synchronizerSettings = DeserializeSettings<TSyncPartnerSettings>(syncPartnerSettings.Values ?? string.Empty, jsonSerializerOptions);
+                syncPartnerSettingsObject = DeserializeSettings<TSyncPartnerSettings>(syncPartnerSettings.Values ?? string.Empty, jsonSerializerOptions);
             }
             catch (Exception e)
             {
@@ -149,7 +149,7 @@ namespace Vellalor.SecureCitationExport.Core
                 return false;
             }
 
-            if (synchronizerSettings == null)
+            if (syncPartnerSettingsObject == null)
             {
                 errorMessage = "Failed to deserialize SyncPartnerSettings Values.";
                 return false;
@@ -164,16 +164,12 @@ namespace Vellalor.SecureCitationExport.Core
         /// </summary>
         public T DeserializeSettings<T>(string settingsJson, JsonSerializerOptions serializerOptions)
         {
-            T deserializeSettings = JsonSerializer.Deserialize<T>(settingsJson, serializerOptions);
-
-            return deserializeSettings ?? throw new Exception("Failed to deserialize settings object.");
+            return JsonSerializer.Deserialize<T>(settingsJson, serializerOptions) ?? throw new Exception("Failed to deserialize settings object.");
         }
 
         public string SerializeSettings<T>(T syncPartnerSettings, JsonSerializerOptions serializerOptions)
         {
-            var serializeSettings = JsonSerializer.Serialize(syncPartnerSettings, serializerOptions);
-
-            return serializeSettings ?? throw new Exception("Failed to serialize settings object json.");
+            return JsonSerializer.Serialize(syncPartnerSettings, serializerOptions) ?? throw new Exception("Failed to serialize settings object json.");
         }
     }
 }

@@ -187,18 +187,18 @@ namespace Vellalor.SecureCitationExport.Core
                 errorMessage = $"{SyncSourceProviderName} requires syncSourceSettings.";
                 return false;
             }
-            TSyncSourceSettings? syncServiceSettings;
+            TSyncSourceSettings? syncSourceSettingsObject;
             try
             {
                 // A null Values column becomes an empty string and fails to parse.
-                syncServiceSettings = DeserializeSettings<TSyncSourceSettings>(syncSourceSettings.Values ?? string.Empty, jsonSerializerOptions);
+                syncSourceSettingsObject = DeserializeSettings<TSyncSourceSettings>(syncSourceSettings.Values ?? string.Empty, jsonSerializerOptions);
             }
             catch (Exception ex)
             {
                 errorMessage = $"Failed to deserialize SyncSourceSettings Values: {ex.Message}";
                 return false;
             }
-            if (syncServiceSettings == null)
+            if (syncSourceSettingsObject == null)
             {
                 errorMessage = $"Failed to deserialize SyncSourceSettings Values.";
                 return false;

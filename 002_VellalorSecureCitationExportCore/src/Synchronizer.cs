@@ -90,12 +90,12 @@ namespace Vellalor.SecureCitationExport.Core
 
             // Ticket ids take precedence over incident ids. Ticket ids of zero or less are
             // skipped, and a null or empty ticket array adds nothing.
-            foreach (SceMetadataCitation SceMetadataCitation in metadataCitationCollection.SceMetadataCitation)
+            foreach (SceMetadataCitation sceMetadataCitation in metadataCitationCollection.SceMetadataCitation)
             {
-                citationIncidentIds.Add(SceMetadataCitation.IncidentId);
-                if (SceMetadataCitation.Tickets != null && SceMetadataCitation.Tickets.Length > 0)
+                citationIncidentIds.Add(sceMetadataCitation.IncidentId);
+                if (sceMetadataCitation.Tickets != null && sceMetadataCitation.Tickets.Length > 0)
                 {
-                    foreach (Ticket ticket in SceMetadataCitation.Tickets)
+                    foreach (Ticket ticket in sceMetadataCitation.Tickets)
                     {
                         if (ticket.TicketId > 0) citationTicketIds.Add(ticket.TicketId);
                     }
@@ -165,12 +165,12 @@ namespace Vellalor.SecureCitationExport.Core
                 // Only the citations the source returns are written back, so SCE records just the
                 // status changes the source accepted. An exception here is not caught and skips
                 // the source sync.
-                var noPossibilityToken = await _syncSource.HandleUnSubmittableCitations(submitCitationCollectionResult.FailedCitationsWithErrors);
+                var unsubmittableCitations = await _syncSource.HandleUnSubmittableCitations(submitCitationCollectionResult.FailedCitationsWithErrors);
                 //Update SCE only with the status changes we know are successful
-                if (noPossibilityToken.Count > 0)
+                if (unsubmittableCitations.Count > 0)
                 {
-                    _logger.LogInformation("Updating SCE Ticket Statuses for {count} Unsubmittable Tickets.", noPossibilityToken.Count);
-                    _sceCustomerDatabase.InsertOrUpdateCitations(noPossibilityToken);
+                    _logger.LogInformation("Updating SCE Ticket Statuses for {count} Unsubmittable Tickets.", unsubmittableCitations.Count);
+                    _sceCustomerDatabase.InsertOrUpdateCitations(unsubmittableCitations);
                 }
             }
 
