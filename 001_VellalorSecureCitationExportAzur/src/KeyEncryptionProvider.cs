@@ -69,28 +69,22 @@ namespace Vellalor.SecureCitationExport.AzureKeyVault
 
         public byte[] Encrypt(ChainedTokenCredential credentials, byte[] value)
         {
-            var algorithm = EncryptionAlgorithm.RsaOaep256;
             var keyClient = new KeyClient(new Uri(_KeyVaultUrl), credentials);
             var cryptoClient = keyClient.GetCryptographyClient(_KeyName, KeyVersion);
 
             // RSA-OAEP-256 can only encrypt a small payload bounded by the key size, so large
             // inputs fail on the service side instead of being split.
-            var result = cryptoClient.Encrypt(algorithm, value);
-
-            return result.Ciphertext;
+            return cryptoClient.Encrypt(EncryptionAlgorithm.RsaOaep256, value).Ciphertext;
         }
 
         public byte[] Decrypt(ChainedTokenCredential credentials, byte[] value)
         {
-            var algorithm = EncryptionAlgorithm.RsaOaep256;
             var keyClient = new KeyClient(new Uri(_KeyVaultUrl), credentials);
             var cryptoClient = keyClient.GetCryptographyClient(_KeyName, KeyVersion);
 
             // Decryption must use the same key version that produced the ciphertext; data
             // encrypted under an older version will not decrypt once the pinned version changes.
-            var result = cryptoClient.Decrypt(algorithm, value);
-
-            return result.Plaintext;
+            return cryptoClient.Decrypt(EncryptionAlgorithm.RsaOaep256, value).Plaintext;
         }
         #endregion
     }
