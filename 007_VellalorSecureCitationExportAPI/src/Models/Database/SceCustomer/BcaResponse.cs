@@ -57,20 +57,20 @@ namespace Vellalor.SecureCitationExportAPI.Models.Database.SceCustomer
 
         // Each optional text column is checked for NULL first; a NULL leaves the property null
         // instead of throwing.
-        var s = reader.GetOrdinal(nameof(SubmittedMessageId));
-        if (!reader.IsDBNull(s)) SubmittedMessageId = reader.GetString(s);
+        var submittedMessageIdOrdinal = reader.GetOrdinal(nameof(SubmittedMessageId));
+        if (!reader.IsDBNull(submittedMessageIdOrdinal)) SubmittedMessageId = reader.GetString(submittedMessageIdOrdinal);
 
-        var c = reader.GetOrdinal(nameof(BcaCorrelationId));
-        if (!reader.IsDBNull(c)) BcaCorrelationId = reader.GetString(c);
+        var bcaCorrelationIdOrdinal = reader.GetOrdinal(nameof(BcaCorrelationId));
+        if (!reader.IsDBNull(bcaCorrelationIdOrdinal)) BcaCorrelationId = reader.GetString(bcaCorrelationIdOrdinal);
 
-        var a = reader.GetOrdinal(nameof(SourceApplication));
-        if (!reader.IsDBNull(a)) SourceApplication = reader.GetString(a);
+        var sourceApplicationOrdinal = reader.GetOrdinal(nameof(SourceApplication));
+        if (!reader.IsDBNull(sourceApplicationOrdinal)) SourceApplication = reader.GetString(sourceApplicationOrdinal);
 
-        var r = reader.GetOrdinal(nameof(ResponseCategory));
-        if (!reader.IsDBNull(r)) ResponseCategory = reader.GetString(r);
+        var responseCategoryOrdinal = reader.GetOrdinal(nameof(ResponseCategory));
+        if (!reader.IsDBNull(responseCategoryOrdinal)) ResponseCategory = reader.GetString(responseCategoryOrdinal);
 
-        var x = reader.GetOrdinal(nameof(ResponseXml));
-        if (!reader.IsDBNull(x)) ResponseXml = reader.GetString(x);
+        var responseXmlOrdinal = reader.GetOrdinal(nameof(ResponseXml));
+        if (!reader.IsDBNull(responseXmlOrdinal)) ResponseXml = reader.GetString(responseXmlOrdinal);
 
         // ReceivedDate is required: it is read without a NULL check and marked as UTC, matching
         // the other timestamps read in these models.

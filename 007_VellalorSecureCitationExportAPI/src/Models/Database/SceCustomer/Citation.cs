@@ -108,10 +108,10 @@ namespace Vellalor.SecureCitationExportAPI.Models.Database.SceCustomer
             // because the column is absent.
             if (schemaVersion >= new Version("1.1"))
             {
-                var LastErrorMessageOrd = reader.GetOrdinal("LastErrorMessage");
-                if (!reader.IsDBNull(LastErrorMessageOrd))
+                var lastErrorMessageOrd = reader.GetOrdinal("LastErrorMessage");
+                if (!reader.IsDBNull(lastErrorMessageOrd))
                 {
-                    LastErrorMessage = reader.GetString(LastErrorMessageOrd);
+                    LastErrorMessage = reader.GetString(lastErrorMessageOrd);
                 }
             }
         }

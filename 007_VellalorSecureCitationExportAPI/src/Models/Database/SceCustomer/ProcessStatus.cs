@@ -60,7 +60,7 @@ namespace Vellalor.SecureCitationExportAPI.Models.Database.SceCustomer
                 DigiTicketParameterKey = reader.GetString(reader.GetOrdinal("DigiTicketParameterKey"));
                 // The column holds the enum member name; a name not in BcaStatusType makes
                 // Enum.Parse throw, and the match is case-sensitive.
-                BcaStatusType = (BcaStatusType)Enum.Parse(typeof(BcaStatusType), reader.GetString(reader.GetOrdinal("BcaStatusType")));
+                BcaStatusType = Enum.Parse<BcaStatusType>(reader.GetString(reader.GetOrdinal("BcaStatusType")));
                 // Marked UTC without conversion, so the Ticks comparison in Equals sees the stored
                 // value unchanged.
                 ModifiedDate = DateTime.SpecifyKind(reader.GetDateTime(reader.GetOrdinal("ModifiedDate")), DateTimeKind.Utc);

@@ -59,10 +59,10 @@ namespace Vellalor.SecureCitationExportAPI.Models.Database.SceManagement
         DigiTicketServiceAccountId = reader.GetInt32(reader.GetOrdinal(nameof(DigiTicketServiceAccountId)));
         Name = reader.GetString(reader.GetOrdinal(nameof(Name)));
 
-        var s = reader.GetOrdinal(nameof(SubmittingAgencyName));
+        var submittingAgencyNameOrdinal = reader.GetOrdinal(nameof(SubmittingAgencyName));
         // SubmittingAgencyName is the only nullable text column here; every other text column is
         // read with GetString and throws on NULL.
-        if (!reader.IsDBNull(s)) SubmittingAgencyName = reader.GetString(s);
+        if (!reader.IsDBNull(submittingAgencyNameOrdinal)) SubmittingAgencyName = reader.GetString(submittingAgencyNameOrdinal);
 
         Ori = reader.GetString(reader.GetOrdinal(nameof(Ori)));
         SubmittingSystemId = reader.GetString(reader.GetOrdinal(nameof(SubmittingSystemId)));
@@ -72,10 +72,10 @@ namespace Vellalor.SecureCitationExportAPI.Models.Database.SceManagement
         DigiTicketUrl = reader.GetString(reader.GetOrdinal(nameof(DigiTicketUrl)));
         DigiTicketExporter = reader.GetString(reader.GetOrdinal(nameof(DigiTicketExporter)));
 
-        var l = reader.GetOrdinal(nameof(LastCheckedDate));
+        var lastCheckedDateOrdinal = reader.GetOrdinal(nameof(LastCheckedDate));
         // The stored value carries no kind, so it is marked as UTC to match the UTC time written
         // by UpdateLastCheckedDate and the GETUTCDATE comparison.
-        if (!reader.IsDBNull(l)) LastCheckedDate = DateTime.SpecifyKind(reader.GetDateTime(l), DateTimeKind.Utc);
+        if (!reader.IsDBNull(lastCheckedDateOrdinal)) LastCheckedDate = DateTime.SpecifyKind(reader.GetDateTime(lastCheckedDateOrdinal), DateTimeKind.Utc);
 
         Active = reader.GetBoolean(reader.GetOrdinal(nameof(Active)));
       }
