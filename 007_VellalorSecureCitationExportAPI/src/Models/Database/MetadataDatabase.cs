@@ -1,4 +1,5 @@
 using Microsoft.Data.SqlClient;
+using Microsoft.Extensions.Logging;
 using Vellalor.Utilities;
 using System;
 using System.Text;
@@ -25,7 +26,7 @@ namespace Vellalor.SecureCitationExportAPI.Models.Database
         /// The logger comes from a shared static factory rather than from dependency injection, so
         /// that factory must be set up before the first instance is created.
         /// </summary>
-        private readonly Microsoft.Extensions.Logging.ILogger _logger = Microsoft.Extensions.Logging.LoggerFactoryExtensions.CreateLogger<MetadataDatabase>(ApplicationLogging.Factory);
+        private readonly ILogger _logger = ApplicationLogging.Factory.CreateLogger<MetadataDatabase>();
         private string? _ServerName;
         protected readonly string ConnectionString;
         public string DatabaseName
@@ -210,7 +211,6 @@ namespace Vellalor.SecureCitationExportAPI.Models.Database
         }
         protected string GetMetadataValue(string nameOfObject)
         {
-            string result;
             using (SqlConnection connection = new(ConnectionString))
             {
                 try
@@ -236,8 +236,7 @@ namespace Vellalor.SecureCitationExportAPI.Models.Database
                             // Returns null when no matching row exists or the stored value is
                             // NULL, despite the non-nullable return type. ReadSchemaVersion
                             // depends on this null.
-                            result = command.ExecuteScalar()?.ToString();
-                            return result;
+                            return command.ExecuteScalar()?.ToString();
                         }
                         catch (Exception ex)
                         {
@@ -311,7 +310,7 @@ namespace Vellalor.SecureCitationExportAPI.Models.Database
             }
             catch (Exception)
             {
-                _logger.LogError($"Error retrieving Schema Version from database");
+                _logger.LogError("Error retrieving Schema Version from database");
                 throw;
             }
             if (metadataResult == null)
@@ -378,15 +377,12 @@ namespace Vellalor.SecureCitationExportAPI.Models.Database
                             while (dataReader.Read())
                             {
                                 T? newObject = DatabaseObject<T>.CreateFromReader(dataReader, this.SchemaVersion);
-                                if (newObject != null) 
+                                if (newObject != null)
                                 {
-                                    if (newObject != null)
-                                    {
-                                        result.Add(newObject);
-                                    }
+                                    result.Add(newObject);
                                 }
                             }
-                            _logger.LogInformation($"{{count}} {{objectTypeName}} objects selected.", result.Count, typeof(T).Name);
+                            _logger.LogInformation("{count} {objectTypeName} objects selected.", result.Count, typeof(T).Name);
                         }
                     }
                     catch (Exception ex)

@@ -53,7 +53,7 @@ namespace Vellalor.SecureCitationExportAPI.Models.Database
         /// The logger comes from the shared application factory rather than dependency injection,
         /// so this class can be created with only a connection string.
         /// </summary>
-        private readonly ILogger _logger = Microsoft.Extensions.Logging.LoggerFactoryExtensions.CreateLogger<SceCustomerDatabase>(Utilities.ApplicationLogging.Factory);
+        private readonly ILogger _logger = Utilities.ApplicationLogging.Factory.CreateLogger<SceCustomerDatabase>();
         private IList<ProcessStatus> _ProcessStatusCache;
 
         public SceCustomerDatabase(string connectionString) : base(connectionString)
@@ -91,14 +91,14 @@ namespace Vellalor.SecureCitationExportAPI.Models.Database
             string sql;
             if (!maxIncidents.HasValue)
             {
-                sql = $"SELECT * FROM [Citation] WHERE [Active] = 1";
+                sql = "SELECT * FROM [Citation] WHERE [Active] = 1";
             }
             else
             {
                 // With a limit, TOP picks the IncidentIds whose oldest active row was modified
                 // first, one per incident, and the outer query returns the active rows of those
                 // incidents.
-                sql = $"SELECT * FROM [Citation] WHERE [Active] = 1 AND [IncidentId] IN (SELECT TOP(@MaxQuantity) [IncidentId] FROM [Citation] WHERE [Active] = 1 GROUP BY [IncidentId] ORDER BY MIN([ModifiedDate]) ASC)";
+                sql = "SELECT * FROM [Citation] WHERE [Active] = 1 AND [IncidentId] IN (SELECT TOP(@MaxQuantity) [IncidentId] FROM [Citation] WHERE [Active] = 1 GROUP BY [IncidentId] ORDER BY MIN([ModifiedDate]) ASC)";
             }
 
             using (SqlCommand sqlCommand = new SqlCommand(sql))
@@ -146,7 +146,7 @@ namespace Vellalor.SecureCitationExportAPI.Models.Database
 
             // The IN list is built from integers, so every value is a plain number; a list of 1, 2
             // and 3 gives "IN (1, 2, 3)".
-            string sql = $"SELECT * FROM [Citation] " +
+            string sql = "SELECT * FROM [Citation] " +
                 $"WHERE [IncidentId] IN ({string.Join(", ", incidentIds)})";
 
             using (SqlCommand sqlCommand = new SqlCommand(sql))
@@ -198,7 +198,7 @@ namespace Vellalor.SecureCitationExportAPI.Models.Database
 
             // Only active statuses are cached, so lookups by id or BcaStatusType never see
             // inactive rows.
-            string sql = $"SELECT * FROM [ProcessStatus] WHERE [Active] = 1";
+            string sql = "SELECT * FROM [ProcessStatus] WHERE [Active] = 1";
 
             using (SqlCommand sqlCommand = new SqlCommand(sql))
             {
@@ -208,7 +208,7 @@ namespace Vellalor.SecureCitationExportAPI.Models.Database
                 }
                 catch (Exception)
                 {
-                    _logger.LogError($"Error retrieving ProcessStatuses from SCE Customer database.");
+                    _logger.LogError("Error retrieving ProcessStatuses from SCE Customer database.");
                     throw;
                 }
             }
@@ -220,7 +220,7 @@ namespace Vellalor.SecureCitationExportAPI.Models.Database
         /// </summary>
         /// <param name="connection"></param>
         /// <param name="transaction"></param>
-        private void InsertEChargingCitationStatuses(IList<EChargingCitationStatus> eChargingCitationStatus, SqlConnection connection, SqlTransaction transaction)
+        private void InsertEChargingCitationStatuses(IList<EChargingCitationStatus> eChargingCitationStatuses, SqlConnection connection, SqlTransaction transaction)
         {
             //These are inserted separately because we need the new ID from the EChargingResponse insert
 
@@ -230,7 +230,7 @@ namespace Vellalor.SecureCitationExportAPI.Models.Database
             properties.Remove("EChargingCitationStatusId");
             string sql = GetInsertStringFromPropertyNames(properties, "EChargingCitationStatus", true);
 
-            foreach (var item in eChargingCitationStatus)
+            foreach (var item in eChargingCitationStatuses)
             {
                 using (var command = new SqlCommand(sql, connection, transaction))
                 {
@@ -243,7 +243,7 @@ namespace Vellalor.SecureCitationExportAPI.Models.Database
                     // The scalar is expected to be the new identity value returned by the
                     // generated insert statement.
                     var result = Convert.ToInt32(command.ExecuteScalar());
-                    _logger.LogInformation($"Successfully inserted EChargingCitationStatus with ID of '{{recordId}}'", result);
+                    _logger.LogInformation("Successfully inserted EChargingCitationStatus with ID of '{recordId}'", result);
                 }
             }
         }
@@ -335,7 +335,7 @@ namespace Vellalor.SecureCitationExportAPI.Models.Database
                     AddParameter(command, "@Code", item.Code);
 
                     var result = Convert.ToInt32(command.ExecuteScalar());
-                    _logger.LogInformation($"Successfully inserted EChargingServiceMessage with ID of '{{recordId}}'", result);
+                    _logger.LogInformation("Successfully inserted EChargingServiceMessage with ID of '{recordId}'", result);
                 }
             }
         }
@@ -353,28 +353,28 @@ namespace Vellalor.SecureCitationExportAPI.Models.Database
             StringBuilder sb = new StringBuilder();
             // Citations are matched on the pair IncidentId and TicketId; an update changes only
             // the listed columns and never the matching keys.
-            sb.AppendLine($"IF NOT EXISTS (SELECT [CitationId] FROM [Citation] WHERE [IncidentId] = @IncidentId AND [TicketId] = @TicketId) ");
+            sb.AppendLine("IF NOT EXISTS (SELECT [CitationId] FROM [Citation] WHERE [IncidentId] = @IncidentId AND [TicketId] = @TicketId) ");
             sb.AppendLine("BEGIN");
             // false is passed here, so the insert is built for embedding in the IF block.
             sb.Append(GetInsertStringFromPropertyNames(properties, "Citation", false));
             sb.AppendLine("END");
             sb.AppendLine("ELSE");
             sb.AppendLine("BEGIN");
-            sb.AppendLine($"UPDATE [Citation] ");
-            sb.AppendLine($"SET [CitationNumber] = @CitationNumber, ");
-            sb.AppendLine($"[BcaChargingId] = @BcaChargingId, ");
-            sb.AppendLine($"[ProcessStatusId] = @ProcessStatusId, ");
+            sb.AppendLine("UPDATE [Citation] ");
+            sb.AppendLine("SET [CitationNumber] = @CitationNumber, ");
+            sb.AppendLine("[BcaChargingId] = @BcaChargingId, ");
+            sb.AppendLine("[ProcessStatusId] = @ProcessStatusId, ");
             // LastErrorMessage exists only from schema version 1.1 on; the SET clause and its
             // parameter must be added under the same check or the command fails on a missing
             // column or parameter.
             if (SchemaVersion >= new Version("1.1"))
             {
-                sb.AppendLine($"[LastErrorMessage] = @LastErrorMessage, ");
+                sb.AppendLine("[LastErrorMessage] = @LastErrorMessage, ");
             }
-            sb.AppendLine($"[IsSynced] = @IsSynced, ");
-            sb.AppendLine($"[ModifiedDate] = @ModifiedDate, ");
-            sb.AppendLine($"[Active] = @Active ");
-            sb.AppendLine($"WHERE [IncidentId] = @IncidentId AND [TicketId] = @TicketId");
+            sb.AppendLine("[IsSynced] = @IsSynced, ");
+            sb.AppendLine("[ModifiedDate] = @ModifiedDate, ");
+            sb.AppendLine("[Active] = @Active ");
+            sb.AppendLine("WHERE [IncidentId] = @IncidentId AND [TicketId] = @TicketId");
             sb.AppendLine("END");
 
             using (var command = new SqlCommand(sb.ToString(), connection, transaction))
@@ -393,7 +393,7 @@ namespace Vellalor.SecureCitationExportAPI.Models.Database
                 AddParameter(command, "@ModifiedDate", citation.ModifiedDate);
                 AddParameter(command, "@Active", citation.Active);
                 command.ExecuteNonQuery();
-                _logger.LogInformation($"Successfully inserted or updated Citation with IncidentId of '{{incidentId}}', TicketId of '{{ticketId}}', and BcaChargingId of '{{bcaChargingId}}'", citation.IncidentId, citation.TicketId, citation.BcaChargingId);
+                _logger.LogInformation("Successfully inserted or updated Citation with IncidentId of '{incidentId}', TicketId of '{ticketId}', and BcaChargingId of '{bcaChargingId}'", citation.IncidentId, citation.TicketId, citation.BcaChargingId);
             }
         }
 
@@ -506,8 +506,8 @@ namespace Vellalor.SecureCitationExportAPI.Models.Database
         public ProcessStatus LookupProcessStatusByBcaStatus(string bcaStatus)
         {
             // A status text missing from the dictionary falls back to Unknown, so the cache must
-            // hold an Unknown row or the lookup throws. "Archived" also maps to Unknown on purpose
-            // of the table as written.
+            // hold an Unknown row or the lookup throws. "Archived" also maps to Unknown, as the table
+            // says.
             BcaStatusType bcaStatusType = BcaStatusType.Unknown;
 
             //Store the BCA status type in the local variable
@@ -532,7 +532,7 @@ namespace Vellalor.SecureCitationExportAPI.Models.Database
         public ProcessStatus LookupProcessStatusByBcaErrorMessage(string bcaErrorMessage)
         {
             // Defaults to Unknown when no known phrase is found in the message.
-            BcaStatusType bcaStatus = BcaStatusType.Unknown;
+            BcaStatusType bcaStatusType = BcaStatusType.Unknown;
 
             try
             {
@@ -541,8 +541,8 @@ namespace Vellalor.SecureCitationExportAPI.Models.Database
                 // match, the first in enumeration order wins.
                 if (BcaErrorMessageStatusDictionary_V1_0.Any(x => bcaErrorMessage.Contains(x.Key)))
                 {
-                    var bcaStatusType = BcaErrorMessageStatusDictionary_V1_0.First(x => bcaErrorMessage.Contains(x.Key));
-                    bcaStatus = bcaStatusType.Value;
+                    var errorMessageStatus = BcaErrorMessageStatusDictionary_V1_0.First(x => bcaErrorMessage.Contains(x.Key));
+                    bcaStatusType = errorMessageStatus.Value;
                 }
             }
             catch (ArgumentNullException)
@@ -557,12 +557,12 @@ namespace Vellalor.SecureCitationExportAPI.Models.Database
                 // If First finds nothing after Any said there was a match, the status falls back
                 // to Unknown rather than failing the lookup.
                 _logger.LogWarning(ex, "BcaErrorMessageStatusDictionary indicated that an error was in the dictionary but then could not find it subsequently. See Exception for more details.");
-                bcaStatus = BcaStatusType.Unknown;
+                bcaStatusType = BcaStatusType.Unknown;
             }
             
             //Now we can get the ProcessStatusId from the cache
-            return ProcessStatusCache.FirstOrDefault(x => x.BcaStatusType == bcaStatus)
-                    ?? throw new Exception($"ProcessStatus with BcaStatus of '{bcaStatus}' not found in cache.");            
+            return ProcessStatusCache.FirstOrDefault(x => x.BcaStatusType == bcaStatusType)
+                    ?? throw new Exception($"ProcessStatus with BcaStatus of '{bcaStatusType}' not found in cache.");            
         }
     }
 }

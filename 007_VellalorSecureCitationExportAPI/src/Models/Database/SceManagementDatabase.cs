@@ -28,7 +28,7 @@ namespace Vellalor.SecureCitationExportAPI.Models.Database
 
     #region Private Fields
     /// <summary>
-    /// <see cref="ILogger"/> instance to user for all logging operations.
+    /// <see cref="ILogger"/> instance to use for all logging operations.
     /// </summary>
     private readonly ILogger _Logger = ApplicationLogging.Factory.CreateLogger<SceManagementDatabase>();
     #endregion
@@ -92,7 +92,7 @@ namespace Vellalor.SecureCitationExportAPI.Models.Database
         throw;
       }
 
-      return entity is not null ? entity : null;
+      return entity;
     }
     #endregion
 
@@ -101,7 +101,7 @@ namespace Vellalor.SecureCitationExportAPI.Models.Database
     /// Gets the <see cref="Entity"/>, that has not been checked, and has been waiting the longest.
     /// </summary>
     /// <param name="entitySyncAndSubmitDelayMinutes">Optional amount of minutes to add to 
-    /// <see cref="Entity.LastCheckedDate"/></param>  to determine if enough time has passed since the lat 
+    /// <see cref="Entity.LastCheckedDate"/></param>  to determine if enough time has passed since the last 
     /// time an entity was sync'ed and submitted.
     /// <returns><see cref="Entity"/> object with the oldest <see cref="Entity.LastCheckedDate"/></returns>
     public Entity? GetOldestUncheckedEntity(int entitySyncAndSubmitDelayMinutes)
@@ -199,13 +199,13 @@ namespace Vellalor.SecureCitationExportAPI.Models.Database
         // read before the second command is built.
         var dtsaId = Convert.ToInt32(command.ExecuteScalar());
 
-        var command2String = $"UPDATE [{nameof(Entity)}] SET [DigiTicketServiceAccountId] = @DigiTicketServiceAccountId WHERE [EntityId] = @EntityId";
+        var updateEntityString = $"UPDATE [{nameof(Entity)}] SET [DigiTicketServiceAccountId] = @DigiTicketServiceAccountId WHERE [EntityId] = @EntityId";
 
-        using var secondCommand = new SqlCommand(command2String, connection, transaction);
-        AddParameter(secondCommand, $"@{nameof(Entity.DigiTicketServiceAccountId)}", dtsaId);
-        AddParameter(secondCommand, $"@{nameof(Entity.EntityId)}", entity.EntityId);
+        using var updateEntityCommand = new SqlCommand(updateEntityString, connection, transaction);
+        AddParameter(updateEntityCommand, $"@{nameof(Entity.DigiTicketServiceAccountId)}", dtsaId);
+        AddParameter(updateEntityCommand, $"@{nameof(Entity.EntityId)}", entity.EntityId);
 
-        secondCommand.ExecuteNonQuery();
+        updateEntityCommand.ExecuteNonQuery();
 
         // Newlines are stripped from the username so a crafted value cannot split the log entry
         // into several lines.
@@ -259,21 +259,21 @@ namespace Vellalor.SecureCitationExportAPI.Models.Database
 
         var dtsaId = Convert.ToInt32(command.ExecuteScalar());
 
-        using var secondCommand = new SqlCommand(entityInsertString, connection, transaction);
+        using var entityInsertCommand = new SqlCommand(entityInsertString, connection, transaction);
         // Parameters are named after the remaining Entity columns so they match the placeholders
         // built from those same property names.
-        AddParameter(secondCommand, $"@{nameof(Entity.DigiTicketServiceAccountId)}", dtsaId);
-        AddParameter(secondCommand, $"@{nameof(Entity.Name)}", entity.Name);
-        AddParameter(secondCommand, $"@{nameof(Entity.SubmittingAgencyName)}", entity.SubmittingAgencyName);
-        AddParameter(secondCommand, $"@{nameof(Entity.Ori)}", entity.Ori);
-        AddParameter(secondCommand, $"@{nameof(Entity.SubmittingSystemId)}", entity.SubmittingSystemId);
-        AddParameter(secondCommand, $"@{nameof(Entity.SubmittingSystemPassword)}", entity.SubmittingSystemPassword);
-        AddParameter(secondCommand, $"@{nameof(Entity.RequestUserId)}", entity.RequestUserId);
-        AddParameter(secondCommand, $"@{nameof(Entity.ConnectionStringSettingName)}", entity.ConnectionStringSettingName);
-        AddParameter(secondCommand, $"@{nameof(Entity.DigiTicketUrl)}", entity.DigiTicketUrl);
-        AddParameter(secondCommand, $"@{nameof(Entity.DigiTicketExporter)}", entity.DigiTicketExporter);
+        AddParameter(entityInsertCommand, $"@{nameof(Entity.DigiTicketServiceAccountId)}", dtsaId);
+        AddParameter(entityInsertCommand, $"@{nameof(Entity.Name)}", entity.Name);
+        AddParameter(entityInsertCommand, $"@{nameof(Entity.SubmittingAgencyName)}", entity.SubmittingAgencyName);
+        AddParameter(entityInsertCommand, $"@{nameof(Entity.Ori)}", entity.Ori);
+        AddParameter(entityInsertCommand, $"@{nameof(Entity.SubmittingSystemId)}", entity.SubmittingSystemId);
+        AddParameter(entityInsertCommand, $"@{nameof(Entity.SubmittingSystemPassword)}", entity.SubmittingSystemPassword);
+        AddParameter(entityInsertCommand, $"@{nameof(Entity.RequestUserId)}", entity.RequestUserId);
+        AddParameter(entityInsertCommand, $"@{nameof(Entity.ConnectionStringSettingName)}", entity.ConnectionStringSettingName);
+        AddParameter(entityInsertCommand, $"@{nameof(Entity.DigiTicketUrl)}", entity.DigiTicketUrl);
+        AddParameter(entityInsertCommand, $"@{nameof(Entity.DigiTicketExporter)}", entity.DigiTicketExporter);
 
-        secondCommand.ExecuteNonQuery();
+        entityInsertCommand.ExecuteNonQuery();
 
         _Logger.LogInformation("Successfully inserted DigiTicketServiceAccount '{accountName}', and Entity '{entityName}'.",
           entity.DigiTicketServiceAccount.Username.Replace(Environment.NewLine, ""), entity.Name);
