@@ -76,12 +76,12 @@ namespace Vellalor.SecureCitationExportAPI
             DeviceIpAddress = EnsureEnvironmentVariable(SETTING_NAME_DEVICE_IP_ADDRESS);
             string digiTicketAutoExportTicketCount = EnsureEnvironmentVariable(SETTING_NAME_DIGITICKET_AUTO_EXPORT_TICKET_COUNT);
             string digiTicketUpdateStatusTicketCount = EnsureEnvironmentVariable(SETTING_NAME_DIGITICKET_UPDATE_STATUS_TICKET_COUNT);
-            string entityAndSubmitSyncDelayMinutes = EnsureEnvironmentVariable(SETTING_NAME_ENTITY_SYNC_AND_SUBMIT_DELAY_MINUTES);
+            string entitySyncAndSubmitDelayMinutes = EnsureEnvironmentVariable(SETTING_NAME_ENTITY_SYNC_AND_SUBMIT_DELAY_MINUTES);
 
             BcaGetStatusBatchIncidentCount = int.Parse(bcaGetStatusBatchIncidentCount);
             DigiTicketAutoExportTicketCount = int.Parse(digiTicketAutoExportTicketCount);
             DigiTicketUpdateStatusTicketCount = int.Parse(digiTicketUpdateStatusTicketCount);
-            EntitySyncAndSubmitDelayMinutes = int.Parse(entityAndSubmitSyncDelayMinutes);
+            EntitySyncAndSubmitDelayMinutes = int.Parse(entitySyncAndSubmitDelayMinutes);
 
             try
             {

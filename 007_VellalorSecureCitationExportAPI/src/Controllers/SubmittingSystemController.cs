@@ -119,13 +119,13 @@ public class SubmittingSystemController : ControllerBase
             if (!credentialsUpdate.CurrentId.Equals(currentId, StringComparison.Ordinal))
             {
                 this._logger.LogWarning("Invalid SubmittingSystemId for {entityName}", credentialsUpdate.EntityName.Replace(Environment.NewLine, ""));
-                throw new UnauthorizedAccessException($"Invalid SubmittingSystemId.");
+                throw new UnauthorizedAccessException("Invalid SubmittingSystemId.");
             }
             var currentPassword = await secretProvider.GetSecretValueAsync(entity.SubmittingSystemPassword);
             if (!credentialsUpdate.CurrentPassword.Equals(currentPassword, StringComparison.Ordinal))
             {
                 this._logger.LogWarning("Invalid SubmittingSystemPassword for {entityName}", entity.Name.Replace(Environment.NewLine, ""));
-                throw new UnauthorizedAccessException($"Invalid SubmittingSystemPassword.");
+                throw new UnauthorizedAccessException("Invalid SubmittingSystemPassword.");
             }
         }
         catch (Exception)
@@ -160,8 +160,7 @@ public class SubmittingSystemController : ControllerBase
         catch (Exception ex)
         {
             this._logger.LogError(ex, "An exception occurred while updating SubmittingSystemPassword for {entityName}.", entity.Name);
-            // Non-short-circuit & on bools; both operands are evaluated but the result equals &&.
-            if (shouldUpdateSubmittingSystemId & submittingSystemIdUpdated)
+            if (shouldUpdateSubmittingSystemId && submittingSystemIdUpdated)
             {
                 return new BadRequestObjectResult($"SubmittingSystemId was updated, but SubmittingSystemPassword could not be updated for {entity.Name} due to an unexpected error.");
             }
@@ -171,7 +170,7 @@ public class SubmittingSystemController : ControllerBase
             }
         }
 
-        if (shouldUpdateSubmittingSystemId & submittingSystemIdUpdated)
+        if (shouldUpdateSubmittingSystemId && submittingSystemIdUpdated)
         {
             return new OkObjectResult($"SubmittingSystemId and SubmittingSystemPassword updated for {entity.Name}.");
         }

@@ -28,7 +28,7 @@ public class CitationService : ICitationService
 		BcaService bcaService,
 		DigiTicketService digiTicketService,
 		SceCustomerDatabase sceCustomerDatabase,
-		string digiTicketExport,
+		string digiTicketExporter,
 		Settings settings)
 	{
 		// We want to exclude the already submitted citations from the export when we retrieve the citations to export from DigiTicket, because we might still have citations that have not been retrieved with GetStatusBatch.
@@ -39,7 +39,7 @@ public class CitationService : ICitationService
 		var submittedCitationsForExclusion = allActiveCitations.Where(c => c.ProcessStatus is not null &&
 			((c.ProcessStatus.BcaStatusType == BcaStatusType.Pending || c.ProcessStatus.BcaStatusType == BcaStatusType.AcceptedByMncis))).ToList();
 
-		var digiTicketSynchronizer = new DigiTicketSynchronizer(digiTicketService, sceCustomerDatabase, digiTicketExport);
+		var digiTicketSynchronizer = new DigiTicketSynchronizer(digiTicketService, sceCustomerDatabase, digiTicketExporter);
 
 		SceMetadataCitationCollection? digiTicketCitations;
 		// Get citations from digiTICKET
@@ -92,14 +92,14 @@ public class CitationService : ICitationService
 
 		// Every incident id from this export is collected so existing local citations for them can
 		// be looked up in one query.
-		var ticketsToSkip = new List<int>();
+		var incidentIdsToSkip = new List<int>();
 		foreach (var citation in digiTicketCitations.SceMetadataCitation)
 		{
-			ticketsToSkip.Add(
+			incidentIdsToSkip.Add(
 				citation.IncidentId); // if they come through with the same incident number, we don't want to send it to the BCA.
 		}
 
-		citationsInDigiTicket = sceCustomerDatabase.GetCitationsByIncidentIds(ticketsToSkip);
+		citationsInDigiTicket = sceCustomerDatabase.GetCitationsByIncidentIds(incidentIdsToSkip);
 
 		// For this part we are safer to just reference the foreign key value, since they were already matched by citation numbers
 		// Now, double loop here isn't ideal, but IDs probably max out around 200, and Incidents Ids around 10-20 - meaning a max of 4000 comparisons.
@@ -163,11 +163,11 @@ public class CitationService : ICitationService
 		BcaService bcaService,
 		DigiTicketService digiTicketService,
 		SceCustomerDatabase sceCustomerDatabase,
-		string digiTicketExport,
+		string digiTicketExporter,
 		Settings settings)
 	{
 		// Digiticket citation synchronizer - still useful!
-		var digiTicketSynchronizer = new DigiTicketSynchronizer(digiTicketService, sceCustomerDatabase, digiTicketExport);
+		var digiTicketSynchronizer = new DigiTicketSynchronizer(digiTicketService, sceCustomerDatabase, digiTicketExporter);
 
 		// First, gather all active citations that are not AcceptedByMncis
 		IList<Citation> activeCitations;

@@ -312,25 +312,25 @@ namespace Vellalor.SecureCitationExportAPI.Synchronizers
                     // member whose name starts with Item4 or Item5 counts as a rejection.
                     if (response.StatusCode.ToString().StartsWith(nameof(SubmitCitationResponseTypeStatusCode.Item4)))
                     {
-                        resultCode = "BCA";
+                        resultCode = CitationValidationErrorResult.SOURCE_BCA;
                         resultDescriptionText = response.StatusDescriptionText.ToString();
                         processStatus = _SceCustomerDatabase.ProcessStatusCache.First(x => x.BcaStatusType == BcaStatusType.RejectedByBca);
                     }
                     else if (response.StatusCode.ToString().StartsWith(nameof(SubmitCitationResponseTypeStatusCode.Item5)))
                     {
-                        resultCode = "BCA";
+                        resultCode = CitationValidationErrorResult.SOURCE_BCA;
                         resultDescriptionText = response.StatusDescriptionText.ToString();
                         processStatus = _SceCustomerDatabase.ProcessStatusCache.First(x => x.BcaStatusType == BcaStatusType.RejectedByBca);
                     }
                     else if (eChargingServiceMessages.Any(message => message.MessageLevel.Equals(nameof(MessageTypeMessageLevel.ERROR), StringComparison.OrdinalIgnoreCase)))
                     {
-                        resultCode = "eCharging";
+                        resultCode = CitationValidationErrorResult.SOURCE_ECHARGING;
                         resultDescriptionText = "One or more validation errors occurred ";
                         processStatus = _SceCustomerDatabase.ProcessStatusCache.First(x => x.BcaStatusType == BcaStatusType.RejectedByMncis);
                     }
                     else if (!(response.CitationIDSpecified && response.CitationID != 0) )
                     {
-                        resultCode = "No Charging ID";
+                        resultCode = CitationValidationErrorResult.SOURCE_NO_ID_ASSIGNED;
                         resultDescriptionText = "No Charging ID was assigned to the citation for an unspecified reason.";
                         processStatus = _SceCustomerDatabase.ProcessStatusCache.First(x => x.BcaStatusType == BcaStatusType.RejectedByBca);
                     }
@@ -345,7 +345,7 @@ namespace Vellalor.SecureCitationExportAPI.Synchronizers
                 }
                 else if (sceSubmissionException != null)
                 {
-                    resultCode = "SCE";
+                    resultCode = CitationValidationErrorResult.SOURCE_SCE;
                     // The full inner exception text, stack trace included, is preferred over the
                     // wrapper's message.
                     resultDescriptionText = sceSubmissionException.InnerException is not null ? sceSubmissionException.InnerException.ToString() : sceSubmissionException.Message;
@@ -353,7 +353,7 @@ namespace Vellalor.SecureCitationExportAPI.Synchronizers
                 }
                 else if (bcaSchemaException != null)
                 {
-                    resultCode = "BCA";
+                    resultCode = CitationValidationErrorResult.SOURCE_BCA;
                     resultDescriptionText = bcaSchemaException.Message;
                     processStatus = _SceCustomerDatabase.ProcessStatusCache.First(x => x.BcaStatusType == BcaStatusType.RejectedByBca);
                 }
@@ -380,9 +380,9 @@ namespace Vellalor.SecureCitationExportAPI.Synchronizers
 
                     // Caps the text at 2000 characters including the ellipsis. For example, 2500
                     // characters are cut to 1997 and "..." is added, giving 2000.
-                    if (stringBuilder.Length > 2000)
+                    if (stringBuilder.Length > Citation.LAST_ERROR_MESSAGE_LENGTH)
                     {
-                        stringBuilder.Length = 2000 - "...".Length;
+                        stringBuilder.Length = Citation.LAST_ERROR_MESSAGE_LENGTH - "...".Length;
                         stringBuilder.Append("...");
                     }
 
@@ -589,7 +589,7 @@ namespace Vellalor.SecureCitationExportAPI.Synchronizers
                 stringBuilder.Append($"Court Case Number: {courtCaseNumber} ");
                 if (!string.IsNullOrEmpty(errorMessage))
                 {
-                    stringBuilder.Append($"| ");
+                    stringBuilder.Append("| ");
                 }
             }
 

@@ -173,14 +173,14 @@ internal class DigiTicketSynchronizer
 
 			// The cancel-submission status is looked up from the cache each pass; if none is
 			// active, no citation counts as already cancelled.
-			var cancelSubmissionAlert = _SceCustomerDatabase.ProcessStatusCache.FirstOrDefault(x =>
+			var cancelSubmissionStatus = _SceCustomerDatabase.ProcessStatusCache.FirstOrDefault(x =>
 				x is not null &&
 				x.Active &&
 				x.BcaStatusType == BcaStatusType.CancelSubmission);
 
-			if (cancelSubmissionAlert is not null)
+			if (cancelSubmissionStatus is not null)
 			{
-				statusAlreadyCancelledOrDeleted = dtCitation.ProcessStatus == cancelSubmissionAlert.DigiTicketParameterKey;
+				statusAlreadyCancelledOrDeleted = dtCitation.ProcessStatus == cancelSubmissionStatus.DigiTicketParameterKey;
 			}
 
 			// Compare them, but only if the sceCitation is later than the dtCitation
@@ -322,7 +322,7 @@ internal class DigiTicketSynchronizer
 		}
 
 		// The returned response is not checked here.
-		var updateTicketStatusResponse = await _DigiTicketService.UpdateTicketStatus(statusListToSend);
+		await _DigiTicketService.UpdateTicketStatus(statusListToSend);
 	}
 
 	#endregion Public Methods

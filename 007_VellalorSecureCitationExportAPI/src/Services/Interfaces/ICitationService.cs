@@ -12,7 +12,7 @@ namespace Vellalor.SecureCitationExportAPI.Services.Interfaces
     /// </summary>
     public interface ICitationService
     {
-        Task GetExistingCitationStatuses(BcaService bcaService, DigiTicketService digiTicketService, SceCustomerDatabase sceCustomerDatabase, string digiTicketExport, Settings settings);
-        Task SubmitCitations(BcaService bcaService, DigiTicketService digiTicketService, SceCustomerDatabase sceCustomerDatabase, string digiTicketExport, Settings settings);
+        Task GetExistingCitationStatuses(BcaService bcaService, DigiTicketService digiTicketService, SceCustomerDatabase sceCustomerDatabase, string digiTicketExporter, Settings settings);
+        Task SubmitCitations(BcaService bcaService, DigiTicketService digiTicketService, SceCustomerDatabase sceCustomerDatabase, string digiTicketExporter, Settings settings);
     }
 }

@@ -97,14 +97,14 @@ namespace Vellalor.SecureCitationExport.Api.Controllers
 
             string submittingSystemIdSecretName;
             string submittingSystemPasswordSecretName;
-            string digiTicketSubmittingSystemPasswordSecretName;
+            string digiTicketServiceAccountPasswordSecretName;
             try
             {
                 submittingSystemIdSecretName = await _SecretService.CreateSecretWithRollbackAsync(secretProvider, newEntity.EntityName + "-SubmittingSystemId", newEntity.SubmittingSystemId, "BCA System ID");
                 newEntity.SubmittingSystemId = string.Empty;
                 submittingSystemPasswordSecretName = await _SecretService.CreateSecretWithRollbackAsync(secretProvider, newEntity.EntityName + "-SubmittingSystemPassword", newEntity.SubmittingSystemPassword, "BCA System Password", submittingSystemIdSecretName);
                 newEntity.SubmittingSystemPassword = string.Empty;
-                digiTicketSubmittingSystemPasswordSecretName = await _SecretService.CreateSecretWithRollbackAsync(secretProvider, newEntity.EntityName + "-DigiTicketServiceAccountPassword", newEntity.DigiTicketServiceAccountPassword, "digiTICKET Password", submittingSystemIdSecretName, submittingSystemPasswordSecretName);
+                digiTicketServiceAccountPasswordSecretName = await _SecretService.CreateSecretWithRollbackAsync(secretProvider, newEntity.EntityName + "-DigiTicketServiceAccountPassword", newEntity.DigiTicketServiceAccountPassword, "digiTICKET Password", submittingSystemIdSecretName, submittingSystemPasswordSecretName);
                 newEntity.DigiTicketServiceAccountPassword = string.Empty;
             }
             catch (Exception)
@@ -128,7 +128,7 @@ namespace Vellalor.SecureCitationExport.Api.Controllers
                     DigiTicketServiceAccount = new DigiTicketServiceAccount()
                     {
                         Username = newEntity.DigiTicketServiceAccountUsername,
-                        Password = digiTicketSubmittingSystemPasswordSecretName
+                        Password = digiTicketServiceAccountPasswordSecretName
                     },
                     Active = false
                 });
@@ -141,7 +141,7 @@ namespace Vellalor.SecureCitationExport.Api.Controllers
                 {
                     await secretProvider.DeleteSecretAsync(submittingSystemIdSecretName);
                     await secretProvider.DeleteSecretAsync(submittingSystemPasswordSecretName);
-                    await secretProvider.DeleteSecretAsync(digiTicketSubmittingSystemPasswordSecretName);
+                    await secretProvider.DeleteSecretAsync(digiTicketServiceAccountPasswordSecretName);
                 }
                 catch (Exception ex2)
                 {

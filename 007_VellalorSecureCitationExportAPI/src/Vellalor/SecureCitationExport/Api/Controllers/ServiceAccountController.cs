@@ -34,7 +34,7 @@ namespace Vellalor.SecureCitationExport.Api.Controllers
         }
 
         /// <summary>
-        /// Updates the digital ticket service account credentials.
+        /// Updates the digiTICKET service account credentials.
         /// </summary>
         /// <param name="credentialsUpdate">The credentials update data.</param>
         /// <returns>The action result.</returns>
@@ -180,9 +180,9 @@ namespace Vellalor.SecureCitationExport.Api.Controllers
                     throw new UnauthorizedAccessException("Invalid Username.");
                 }
                 string currentPassword = credentialsUpdate.CurrentPassword;
-                string encryptedPassword = await secretProvider.GetSecretValueAsync(entity.DigiTicketServiceAccount.Password);
+                string storedPassword = await secretProvider.GetSecretValueAsync(entity.DigiTicketServiceAccount.Password);
 
-                if (!currentPassword.Equals(encryptedPassword, StringComparison.Ordinal))
+                if (!currentPassword.Equals(storedPassword, StringComparison.Ordinal))
                 {
                     _logger.LogWarning("Invalid Password for {entityName} DigiTICKET Service Account", entity.Name);
                     throw new UnauthorizedAccessException("Invalid Password.");
@@ -191,7 +191,7 @@ namespace Vellalor.SecureCitationExport.Api.Controllers
             catch (Exception)
             {
                 _logger.LogError("Could not authenticate with the credentials provided");
-                return new UnauthorizedObjectResult($"Could not authenticate with the credentials provided.");
+                return new UnauthorizedObjectResult("Could not authenticate with the credentials provided.");
             }
 
             bool shouldUpdateUsername = !string.IsNullOrEmpty(credentialsUpdate.NewId);
