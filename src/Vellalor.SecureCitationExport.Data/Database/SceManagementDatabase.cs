@@ -239,8 +239,8 @@ namespace Vellalor.SecureCitationExport.Data.Database
                         }
                         else
                         {
-                            // A missing row or an unchanged CheckStartDate leaves lockedEntity null, so the
-                            // caller treats this the same as having nothing to sync.
+                            // A missing row or an unchanged CheckStartDate leaves lockedEntity null, so
+                            // the caller treats this the same as having nothing to sync.
                             _Logger.LogError("Failed to update CheckStartDate of Entity with ID of '{entityId}'", updatedEntity.EntityId);
                         }
                     }
